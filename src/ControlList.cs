@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using MathNet.Symbolics;
+using Expression = MathNet.Symbolics.Expression;
 using BrinoRix.Model;
 using BrinoRix.Services;
 using System.ComponentModel;

@@ -2072,6 +2072,25 @@ namespace BrinoRix
             return -1;
         }
 
+        /// <summary>
+        /// True for one address of the form name@domain.tld, with no spaces; null or empty is not
+        /// valid.
+        /// </summary>
+        public static bool IsValidEmailAddress(string email) {
+            return !string.IsNullOrEmpty(email) && System.Text.RegularExpressions.Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s.]+$");
+        }
+
+        /// <summary>
+        /// Inserts the item at the index when the list reaches that far, otherwise adds it at the
+        /// end.
+        /// </summary>
+        public static void AddOrInsert<T>(this List<T> list, int index, T item) {
+            if (index >= 0 && index <= list.Count)
+                list.Insert(index, item);
+            else
+                list.Add(item);
+        }
+
         public static bool ContainsFunnyCharacters(string text, bool includeSpaces) {
            
             string regEx;
@@ -2363,7 +2382,7 @@ namespace BrinoRix
                         temp.EISModel = protocolStep.GamryEISModel;
                         if (temp.EISModel != null) {
                             switch (temp.EISModel.EISType) {
-                                case EIS_TYPE.GALVANOSTATIC:
+                                case EIS_TYPE.Galvanostatic_EIS:
                                     // The older "(A rms)" unit label is normalised to "A" when the
                                     // model is loaded.
                                     if ((temp.EISModel as GalvanostaticEISModel).ACCurrentUnits == "(A rms)")

@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace BrinoRix
 {
@@ -48,12 +49,16 @@ namespace BrinoRix
 
         /// <summary>
         /// Moves keyboard focus to the item whenever it becomes selected, including selection set
-        /// from code.
+        /// from code. A Ctrl+click adds the item to the multi-selection.
         /// </summary>
         protected override void OnSelected(RoutedEventArgs e)
         {
             base.OnSelected(e);   
             Focus();                       
+            if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
+            {
+                this.SetIsSelected(true);
+            }
         }
     }
 }

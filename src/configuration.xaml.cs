@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using BrinoRix.Model;
-using Panel = BrinoRix.Model.Panel;
 using System.Xml.Serialization;
 using System.Windows.Input;
 using BrinoRix.Services;

@@ -32,7 +32,7 @@ namespace BrinoRix.Model
 
 				List<ProtocolStepModel> defaultProtocolSteps = new List<ProtocolStepModel>();
 
-				foreach (Controls.ProtocolSteps.ControlList controlPanel in configModel.ControlPanels)
+				foreach (ControlList controlPanel in configModel.ControlPanels)
 					defaultProtocolSteps.Add(HelperMethods.ConvertProtocolStepToProtocolStepModel(controlPanel));
 
 				// A configuration with no steps is dropped and is therefore not written or

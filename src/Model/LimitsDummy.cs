@@ -1,5 +1,3 @@
-using BrinoRix.Tables;
-
 namespace BrinoRix.Model
 {
 	/// <summary>

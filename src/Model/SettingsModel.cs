@@ -99,10 +99,10 @@ namespace BrinoRix.Model
                         // This is the same path that SaveSettingsToFile writes to.
                         var result = FileUtils.ReadAllText(GlobalData.DefaultGALRETIASettingsFilePath);
                         //If read properly
-                        if (result.status == FileActionState.SUCCESS)
+                        if (result.Item2 == FileActionState.SUCCESS)
                         {
                             //serialize the file into an object
-                            loadedSettings = JsonService.DeserializeObject<SettingsModel>(result.data);
+                            loadedSettings = JsonService.DeserializeObject<SettingsModel>(result.Item1);
                         }
                         //Just return the defualt settings
                         else

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System;
 using BrinoRix.Model;
-using BrinoRix.Core;
-using ConditionsCalculation = BrinoRix.Core.ConditionsCalculation;
 using BrinoRix.Model.EISModels;
 
 namespace BrinoRix.Services

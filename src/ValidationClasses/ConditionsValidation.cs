@@ -276,7 +276,7 @@ namespace BrinoRix.ValidationClasses
                     dntShowAgain.ButtonTypeValue = DontShowAgainDialog.ButtonType.YesOrNo;
                     dntShowAgain.checkBoxContent = "Remember my choice";
                     dntShowAgain.Height = 200;
-                    dntShowAgain.Owner = this;
+                    dntShowAgain.Owner = MainWindow.INSTANCE;
 
                     dntShowAgain.ShowDialog();
 

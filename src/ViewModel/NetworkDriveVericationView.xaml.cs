@@ -12,7 +12,6 @@ using BrinoRix.Services;
 
 using FirstFloor.ModernUI.Windows.Controls;
 
-using BrinoRix.DataProcessing;
 
 namespace BrinoRix.ViewModel
 {

@@ -1,5 +1,4 @@
 using BrinoRix.Model.ProtocolModels;
-using BrinoRix.DataProcessing;
 using BrinoRix.Services;
 using System;
 using System.Collections.Concurrent;
