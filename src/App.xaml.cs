@@ -84,14 +84,19 @@ namespace BrinoRix
         }
 
         /// <summary>
-        /// Creates the root, the charger and the user folders in that order, each only when it is
-        /// missing.
+        /// Creates the root, the limits, the charger and the user folders in that order, each only
+        /// when it is missing.
         /// </summary>
         private void WriteDirectoriesForUser(string userName)
         {
             if (!System.IO.Directory.Exists("C:\\Valtelin"))
             {
                 System.IO.Directory.CreateDirectory("C:\\Valtelin");
+            }
+            // HelperMethods writes the global and system limits files here.
+            if (!System.IO.Directory.Exists("C:\\Valtelin\\GALRETIA System\\"))
+            {
+                System.IO.Directory.CreateDirectory("C:\\Valtelin\\GALRETIA System\\");
             }
             if (!System.IO.Directory.Exists(GlobalData.UserConfigurationPath))
             {

@@ -166,8 +166,8 @@ namespace BrinoRix
             // the OC step.
             ObservableCollection<ConditionStatementControl> EISsaveConditionStatements = new ObservableCollection<ConditionStatementControl>
             {
-                new ConditionStatementControl(OCSave) { LeftSideCondition = "ΔV", ConditionOperator=">", RightSideCondition="0.005", RightSideUnits="V"},
-                new ConditionStatementControl(OCSave) { LeftSideCondition = "Δt", ConditionOperator=">", RightSideCondition="300", RightSideUnits="seconds" }
+                new ConditionStatementControl(EISSave) { LeftSideCondition = "ΔV", ConditionOperator=">", RightSideCondition="0.005", RightSideUnits="V"},
+                new ConditionStatementControl(EISSave) { LeftSideCondition = "Δt", ConditionOperator=">", RightSideCondition="300", RightSideUnits="seconds" }
 
             };
 

@@ -205,8 +205,8 @@ namespace BrinoRix
             }
             else
             {
-                // The copy takes this instance's current limit type rather than the source's.
-                SLimitData = newControlListValues.SLimitData.Copy(SLimitData.limitType);
+                // The copy keeps the source's limit type, the type of the values taken over.
+                SLimitData = newControlListValues.SLimitData.Copy(newControlListValues.SLimitData.limitType);
             }
             IsLoop = newControlListValues.IsLoop;
             CurrentUnitSelected = newControlListValues.CurrentUnitSelected;

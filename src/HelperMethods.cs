@@ -1128,9 +1128,11 @@ namespace BrinoRix
                     }
                     i++;
                     // The nested parse moves i to the matching "[End repeat]", so the outer loop
-                    // continues after the repeated block.
+                    // continues after the repeated block; that line ends the nested list, not this
+                    // one.
                     temp.ChildProtocolStepList = parseOld20AmpText(lines, ref i);
                     tempList.Add(temp);
+                    continue;
                 }
                 if (lines[i].Contains("[Increment the cycle counter]")) {
                     temp = new ProtocolStepModel() { StepType = GlobalData.StepType.Increment };
@@ -1168,18 +1170,21 @@ namespace BrinoRix
         /// </summary>
         /// <param name="path">path of the target file</param>
         /// <param name="json">text to be written</param>
-        /// <returns>False if writing the file threw an exception, otherwise true</returns>
+        /// <returns>True only when the text was written and copied over the target</returns>
         public static bool SafeFileSave(string path, string json) {
             // The text is written to a ".tmp" file next to the target and then copied over the
             // target. A failed write therefore leaves the target as it was.
             string tempPath = path + ".tmp";
             try
             {
-                FileUtils.WriteAllText(tempPath, json);
-                // A failed copy is only logged, and the method still returns true.
+                if (!FileUtils.WriteAllText(tempPath, json).Item1)
+                {
+                    return false;
+                }
                 if (!FileUtils.Copy(tempPath, path, true).Item1)
                 {
                     LogService.WriteToErrorLog(typeof(HelperMethods).ToString(), System.Reflection.MethodBase.GetCurrentMethod().Name, "Failed to replace file: " + path, string.Empty);
+                    return false;
                 }
             }
             catch (Exception e)
@@ -1702,10 +1707,9 @@ namespace BrinoRix
                     string newVoltageSelected = "0.0";
                     initialCurrentIndex = HelperMethods.GetNthIndex(lines[i], " to ", 1);
                     // GetNthIndex returns the position one past the start of the match, so adding
-                    // Length - 1 lands just after " to ". Because the start is -1 when there is no
-                    // match, the -1 check on the next lines tests the raw result only when " to "
-                    // is missing.
-                    initialCurrentIndex += " to ".Length - 1;
+                    // Length - 1 lands just after " to ". A missing " to " stays -1.
+                    if (initialCurrentIndex != -1)
+                        initialCurrentIndex += " to ".Length - 1;
                     finalCurrentIndex = lines[i].IndexOf(" V");
                     if (initialCurrentIndex != -1 && finalCurrentIndex != -1 && finalCurrentIndex > initialCurrentIndex)
                         newVoltageSelected = lines[i].Substring(initialCurrentIndex, finalCurrentIndex - initialCurrentIndex);
@@ -1941,9 +1945,7 @@ namespace BrinoRix
 
                 ProtocolModel protocolModel = ConvertProtocolToProtocolModel(protocolControlList);
                 String jsonText = JsonService.SerializeObject(protocolModel, Newtonsoft.Json.Formatting.Indented);
-                FileUtils.WriteAllText(filePath, jsonText);
-
-                return true;
+                return FileUtils.WriteAllText(filePath, jsonText).Item1;
 
             }
             catch (Exception e)
@@ -2349,13 +2351,13 @@ namespace BrinoRix
 
                 if (protocolStep.StepType != GlobalData.StepType.Repeat && protocolStep.StepType != GlobalData.StepType.Increment) {
                     
-                    // Storage, temperature and EIS steps get Step-type limits. Other steps get
-                    // Cycle-type limits.
+                    // Storage, temperature and EIS steps get OCV-type limits. Other steps get
+                    // Step-type limits, as ControlPanelService gives them.
                     LimitType LimitTypeValue =
                         protocolStep.StepType == GlobalData.StepType.Storage ||
                         protocolStep.StepType == GlobalData.StepType.SetTemperature ||
                         protocolStep.StepType == GlobalData.StepType.EIS  
-                        ? LimitType.Step : LimitType.Cycle;
+                        ? LimitType.OCV : LimitType.Step;
 
                     temp.SLimitData = new LimitData(LimitTypeValue);
                     HelperMethods.ConvertStepLimitsModelToLimitData(protocolStep.SLimits, temp.SLimitData);
@@ -2368,10 +2370,11 @@ namespace BrinoRix
                     }
 
                     if (protocolStep.StepType != GlobalData.StepType.Storage && protocolStep.StepType != GlobalData.StepType.SetTemperature && protocolStep.StepType != GlobalData.StepType.EIS) {
+                        // The unit comes first, so the current is checked in its own unit.
+                        temp.CurrentUnitSelected = protocolStep.CurrentUnitSelected;
                         temp.Current = protocolStep.Current;
                         temp.Voltage = protocolStep.Voltage;
                         temp.HasCurrentAndVoltage = true;
-                        temp.CurrentUnitSelected = protocolStep.CurrentUnitSelected;
                     }
 
                     if (protocolStep.StepType == GlobalData.StepType.SetTemperature) {

@@ -1013,7 +1013,7 @@ namespace BrinoRix
         {
             try
             {
-                if (SelectedElements == null && SelectedElements.Count == 0)
+                if (SelectedElements == null || SelectedElements.Count == 0)
                 {
                     return;
                 }
@@ -1471,7 +1471,11 @@ namespace BrinoRix
                 if (control.IsLoop)
                 {
                     SetCanEditValues(control.ChildControlList, canEdit);
+                    continue;
                 }
+                // Increment Cycle Counter steps have no limits either.
+                if (control.SLimitData == null)
+                    continue;
                 control.SLimitData.CanEditCurrent = canEdit;
                 control.SLimitData.CanEditVoltage = canEdit;
                 control.SLimitData.CanEditTemp = canEdit;

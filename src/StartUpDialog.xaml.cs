@@ -399,35 +399,35 @@ namespace BrinoRix
                                 ConfigurationBaseFileModel configBaseFile = 
                                     JsonService.DeserializeObject<ConfigurationBaseFileModel>(fileData.Item1);
                                 
-                                // Get as ConfigurationModel list
-                                List<ConfigurationModel> configBaseModelList = configBaseFile.GetAsConfigModelList();
-                                
-                                // Filter out the user being deleted
-                                List<ConfigurationModel> remainingConfigs = new List<ConfigurationModel>();
-                                foreach (ConfigurationModel configModel in configBaseModelList)
+                                // Filter out the user being deleted. The saved entries are kept
+                                // as they are, so no steps are built before the main window
+                                // exists.
+                                List<ConfigurationBaseFileModel.ConfigurationBase> remainingConfigs = new List<ConfigurationBaseFileModel.ConfigurationBase>();
+                                bool userFoundForCharger = false;
+                                foreach (ConfigurationBaseFileModel.ConfigurationBase configBase in configBaseFile.configBaseList)
                                 {
                                     // Names are compared exactly, case included, the same way
                                     // LoadUserList collected them.
-                                    if (configModel.UserName != selectedUser)
+                                    if (configBase.userName != selectedUser)
                                     {
-                                        remainingConfigs.Add(configModel);
+                                        remainingConfigs.Add(configBase);
                                     }
                                     else
                                     {
-                                        userFound = true;
+                                        userFoundForCharger = true;
                                     }
                                 }
                                 
                                 // If user was found, update and save
-                                if (userFound)
+                                if (userFoundForCharger)
                                 {
+                                    userFound = true;
                                     // The file is rewritten with the remaining entries before the
                                     // user folder is removed, so a failed folder delete still
                                     // leaves the user out of the list.
-                                    ConfigurationBaseFileModel updatedConfigBaseFile = 
-                                        new ConfigurationBaseFileModel(remainingConfigs);
+                                    configBaseFile.configBaseList = remainingConfigs;
                                     
-                                    string serializedData = JsonService.SerializeObject(updatedConfigBaseFile, Newtonsoft.Json.Formatting.Indented);
+                                    string serializedData = JsonService.SerializeObject(configBaseFile, Newtonsoft.Json.Formatting.Indented);
                                     HelperMethods.SafeFileSave(configFilePath, serializedData);
                                     
                                     // Delete user's configuration directory if it exists

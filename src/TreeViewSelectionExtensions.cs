@@ -34,6 +34,11 @@ namespace BrinoRix
             if (isSelected && !protocol.SelectedElements.Contains(step))
             {
                 protocol.SelectedElements.Add(step);
+                // The details pane shows the first selected step's actions and conditions.
+                if (protocol.SelectedElements.Count == 1)
+                {
+                    protocol.changeCondition();
+                }
             }
             else if (!isSelected)
             {

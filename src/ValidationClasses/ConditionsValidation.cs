@@ -290,7 +290,7 @@ namespace BrinoRix.ValidationClasses
                     {
                         // errors was empty to reach here. Yes makes the held-back 20A messages the
                         // result, so this call returns true.
-                        errors = TwentyAmpErrors;
+                        errors = new StringBuilder(TwentyAmpErrors.ToString());
                     }
                 }
 
@@ -322,8 +322,8 @@ namespace BrinoRix.ValidationClasses
 
         /// <summary>
         /// Requires an "End step" condition with modifier "Any time" or "During CV". At least one
-        /// of its statements must test something other than Step Capacity, Cumulative Capacity or "
-        /// V".
+        /// of its statements must test something other than Step Capacity, Cumulative Capacity or
+        /// voltage.
         /// </summary>
         private void validateCCCV(ControlList controlList, bool isCCCVCharge)
         {
@@ -351,9 +351,9 @@ namespace BrinoRix.ValidationClasses
                     foreach (ConditionStatementControl conditionStatementBox in conditionBlock.ConditionStatement)
                     {
 
-                        // These names are matched exactly, including the leading space in " V".
-                        // Such statements alone do not satisfy the rule.
-                        if (conditionStatementBox.LeftSideCondition.Equals("Step Capacity") || conditionStatementBox.LeftSideCondition.Equals("Cumulative Capacity") || conditionStatementBox.LeftSideCondition.Equals(" V"))
+                        // These names are matched exactly. Such statements alone do not satisfy the
+                        // rule.
+                        if (conditionStatementBox.LeftSideCondition.Equals("Step Capacity") || conditionStatementBox.LeftSideCondition.Equals("Cumulative Capacity") || conditionStatementBox.LeftSideCondition.Equals("voltage"))
                         {
                             continue;
                         }
