@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Reflection;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
@@ -8,10 +9,8 @@ namespace BrinoRix
 {
     /// <summary>
     /// Shows one pair of limits of a LimitData (Voltage, Current or Temp) as two sliders, the lower
-    /// value above the upper one, and moves them within the bounds. Global limits move within the
-    /// system limits; other limits within their own minimum and maximum, or within the global
-    /// limits while those bounds are unset. Moving either slider writes the value back and raises
-    /// PropertyChanged.
+    /// value above the upper one, moving between the LimitData's minimum and maximum. Moving either
+    /// slider writes the value back and raises PropertyChanged.
     /// </summary>
     public class RangeSlider : StackPanel, INotifyPropertyChanged
     {
@@ -22,23 +21,11 @@ namespace BrinoRix
 
         public RangeSlider(LimitData limits, string quantity)
         {
-            object boundsSource = limits;
-            string minimumPath = quantity + "OperationMinimum";
-            string maximumPath = quantity + "OperationMaximum";
-            LimitData globalLimits = limits.limitType == LimitType.Global ? MainWindow.SysLimits : MainWindow.GLimits;
-            bool boundsUnset = limits.limitType == LimitType.Global ||
-                (double)typeof(LimitData).GetProperty(maximumPath).GetValue(limits) <= (double)typeof(LimitData).GetProperty(minimumPath).GetValue(limits);
-            if (boundsUnset && globalLimits != null)
-            {
-                boundsSource = globalLimits;
-                minimumPath = quantity + "OperationLowerValue";
-                maximumPath = quantity + "OperationUpperValue";
-            }
-
+            AssignUnsetBounds(limits, quantity);
             foreach (Slider slider in new[] { lowerSlider, upperSlider })
             {
-                slider.SetBinding(RangeBase.MinimumProperty, new Binding(minimumPath) { Source = boundsSource });
-                slider.SetBinding(RangeBase.MaximumProperty, new Binding(maximumPath) { Source = boundsSource });
+                slider.SetBinding(RangeBase.MinimumProperty, new Binding(quantity + "OperationMinimum") { Source = limits });
+                slider.SetBinding(RangeBase.MaximumProperty, new Binding(quantity + "OperationMaximum") { Source = limits });
                 Children.Add(slider);
             }
             lowerSlider.SetBinding(RangeBase.ValueProperty, new Binding(quantity + "OperationLowerValue") { Source = limits, Mode = BindingMode.TwoWay });
@@ -59,6 +46,29 @@ namespace BrinoRix
                 if (upperSlider.IsMouseCaptureWithin && upperSlider.Value < lowerSlider.Value) upperSlider.Value = lowerSlider.Value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("UpperValue"));
             };
+        }
+
+        /// <summary>
+        /// Bounds that were never set (the maximum not above the minimum) come from the limits
+        /// above: the system limits for the global limits, the global limits for a step's.
+        /// </summary>
+        private static void AssignUnsetBounds(LimitData limits, string quantity)
+        {
+            PropertyInfo minimum = typeof(LimitData).GetProperty(quantity + "OperationMinimum");
+            PropertyInfo maximum = typeof(LimitData).GetProperty(quantity + "OperationMaximum");
+            if ((double)maximum.GetValue(limits) > (double)minimum.GetValue(limits))
+            {
+                return;
+            }
+            if (limits.limitType == LimitType.Global && MainWindow.SysLimits != null)
+            {
+                minimum.SetValue(limits, typeof(LimitData).GetProperty(quantity + "OperationLowerValue").GetValue(MainWindow.SysLimits));
+                maximum.SetValue(limits, typeof(LimitData).GetProperty(quantity + "OperationUpperValue").GetValue(MainWindow.SysLimits));
+            }
+            else if (limits.limitType != LimitType.Global && MainWindow.GLimits != null && MainWindow.selectedProtocol != null)
+            {
+                Configuration.AssignGlobalValuesToMaxMin(limits);
+            }
         }
     }
 }

@@ -39,8 +39,9 @@ namespace FirstFloor.ModernUI.Windows.Controls
             NoButton = CreateButton("no", false, false, true);
             CloseButton = CreateButton("close", null, true, false);
 
-            buttonsRow.ItemsPanel = new ItemsPanelTemplate(new FrameworkElementFactory(typeof(StackPanel)) { });
-            buttonsRow.ItemsPanel.VisualTree.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            FrameworkElementFactory buttonsPanel = new FrameworkElementFactory(typeof(StackPanel));
+            buttonsPanel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            buttonsRow.ItemsPanel = new ItemsPanelTemplate(buttonsPanel);
             buttonsRow.SetBinding(ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding(nameof(Buttons)) { Source = this });
 
             DockPanel layout = new DockPanel { Margin = new Thickness(16) };
