@@ -103,42 +103,33 @@ Namespace MathNet.Symbolics
 
         ' sum := product (("+" | "-") product)*
         Private Function ParseSum() As Expression
-            Dim left As Expression = ParseProduct()
-            While left IsNot Nothing
-                Dim op As String
-                If Accept("+"c) Then
-                    op = "+"
-                ElseIf Accept("-"c) Then
-                    op = "-"
-                Else
-                    Exit While
-                End If
-                Dim right As Expression = ParseProduct()
-                If right Is Nothing Then
-                    Return Nothing
-                End If
-                left = New Expression(op, Nothing, 0, {left, right})
-            End While
-            Return left
+            Return ParseBinary("+-", AddressOf ParseProduct)
         End Function
 
         ' product := unary (("*" | "/") unary)*
         Private Function ParseProduct() As Expression
-            Dim left As Expression = ParseUnary()
+            Return ParseBinary("*/", AddressOf ParseUnary)
+        End Function
+
+        ' A left-associative chain of operands joined by any of the operators.
+        Private Function ParseBinary(operators As String, parseOperand As Func(Of Expression)) As Expression
+            Dim left As Expression = parseOperand()
             While left IsNot Nothing
-                Dim op As String
-                If Accept("*"c) Then
-                    op = "*"
-                ElseIf Accept("/"c) Then
-                    op = "/"
-                Else
+                Dim op As Char = Nothing
+                For Each candidate As Char In operators
+                    If Accept(candidate) Then
+                        op = candidate
+                        Exit For
+                    End If
+                Next
+                If op = Nothing Then
                     Exit While
                 End If
-                Dim right As Expression = ParseUnary()
+                Dim right As Expression = parseOperand()
                 If right Is Nothing Then
                     Return Nothing
                 End If
-                left = New Expression(op, Nothing, 0, {left, right})
+                left = New Expression(op.ToString(), Nothing, 0, {left, right})
             End While
             Return left
         End Function
