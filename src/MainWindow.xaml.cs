@@ -331,8 +331,9 @@ namespace BrinoRix
                     return false;
                 }
 
-                string filePath = protocol.FilePath;
-                if (askForPath || !filePath.EndsWith(GlobalData.PRO2_File_Extension, StringComparison.OrdinalIgnoreCase))
+                // Older files are saved as a .pro2 file beside them; the original is kept.
+                string filePath = askForPath ? string.Empty : Path.ChangeExtension(protocol.FilePath, GlobalData.PRO2_File_Extension);
+                if (askForPath)
                 {
                     SaveFileDialog dialog = DialogUtils.getSaveFileDialog("Protocol files(*.pro2)|*.pro2", GlobalData.PRO2_File_Extension, SettingsModel.LoadedSettings.LastSavedLocation);
                     dialog.FileName = protocol.FileName;
