@@ -107,7 +107,6 @@ namespace BrinoRix
                 AddTab(protocol);
                 protocol.redoBindings(protocolSteps);
                 HelperMethods.UpdateCanEditValues(protocol.TreeControlList, protocol);
-                protocol.UpdateLastState();
             }
             catch (Exception e)
             {
@@ -234,7 +233,6 @@ namespace BrinoRix
             Protocol protocol = new Protocol();
             AddTab(protocol);
             protocol.redoBindings(protocol.defaultListOfControlsNoLoop);
-            protocol.UpdateLastState();
         }
 
         private void New_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -358,6 +356,9 @@ namespace BrinoRix
                 protocol.FilePath = filePath;
                 protocol.FileName = Path.GetFileNameWithoutExtension(filePath);
                 openFiles.Add(protocol.FileName);
+                // The timer's snapshot is taken first, so the saved state is the baseline even
+                // when Save comes before the next tick.
+                protocol.CreateUndoObjectFromTimer();
                 protocol.Save();
                 return true;
             }

@@ -499,7 +499,7 @@ namespace BrinoRix
         }
 
         /// <summary>
-        /// Compares position by position. Loops are compared by their children only; other steps
+        /// Compares position by position. Loops are compared by their count and children; other steps
         /// are compared by IsEqualTo. Any exception counts as "not equal", so a failing comparison
         /// leads to an undo entry being pushed.
         /// </summary>
@@ -519,7 +519,7 @@ namespace BrinoRix
                         { return false; }
                         if (aArray[i].IsLoop)
                         {
-                            if (!checkColletionsEqual(aArray[i].ChildControlList, bArray[i].ChildControlList))
+                            if (aArray[i].Loop != bArray[i].Loop || !checkColletionsEqual(aArray[i].ChildControlList, bArray[i].ChildControlList))
                             {
                                 return false;
                             }
@@ -881,6 +881,8 @@ namespace BrinoRix
             }
         }
 
+        private static readonly Key[] navigationKeys = { Key.Up, Key.Down, Key.Left, Key.Right, Key.Home, Key.End, Key.PageUp, Key.PageDown };
+
         private void MainList_SelectionChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             if (e.NewValue != null)
@@ -891,6 +893,16 @@ namespace BrinoRix
                     // Called explicitly because the setter returns early when the same step is
                     // selected again, and the displayed limits still need rebuilding.
                     SetDisplayLimits();
+                    // A step reached with the keyboard replaces the multi-selection, as a plain
+                    // click does. The tree keeps its new selection.
+                    if (navigationKeys.Any(Keyboard.IsKeyDown) && !SelectedElements.Contains(Selected))
+                    {
+                        foreach (ControlList step in SelectedElements.ToList())
+                        {
+                            FindTreeViewSelectedItemContainer(TreeList, step).SetIsSelected(false);
+                        }
+                        FindTreeViewSelectedItemContainer(TreeList, Selected).SetIsSelected(true);
+                    }
                 }
             }
             else
@@ -972,6 +984,8 @@ namespace BrinoRix
 
         public void redoBindings(ObservableCollection<ControlList> protocolControlPanels)
         {
+            // The selected steps leave the tree with it; the caller selects in the new tree.
+            SelectedElements.Clear();
             TreeControlList.Clear();
             foreach (ControlList protocolControlStep in protocolControlPanels)
             {
@@ -1853,10 +1867,11 @@ namespace BrinoRix
         private void LoopBox_Pasting(object sender, DataObjectPastingEventArgs e)
         {
             String pastedText = e.DataObject.GetData(typeof(String)).ToString();
-            // A pasted loop count may contain only digits and commas; any other character cancels
-            // the whole paste.
-            System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[^0-9,]+");
-            if(reg.IsMatch(pastedText))
+            TextBox box = sender as TextBox;
+            // A pasted loop count may contain only digits, and the box's text after the paste must
+            // still be a whole number; anything else cancels the whole paste.
+            System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("[^0-9]+");
+            if(reg.IsMatch(pastedText) || !int.TryParse(box.Text.Remove(box.SelectionStart, box.SelectionLength).Insert(box.SelectionStart, pastedText), out _))
             {
                 e.CancelCommand();
             }
