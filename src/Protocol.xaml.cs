@@ -263,8 +263,10 @@ namespace BrinoRix
             protocolControlViewModel = new ProtocolControlViewModel();
             protocolControlDragHandler = new ProtocolControlDragHandler();
             protocolControlViewModel.parentProtocol = this;
+            protocolControlDragHandler.parentProtocol = this;
             DataContext = this;
             InitializeComponent();
+            TreeList.Drop += protocolControlDragHandler.Drop;
             SizeChanged += Protocol_SizeChanged;
         }
 
@@ -921,7 +923,7 @@ namespace BrinoRix
         /// <param name="targetStep"></param>
         /// <param name="aboveOrBelow"> 0 inserts above, 1 inserts below </param>
         /// <returns></returns>
-        private bool InsertAtSelectedPos(ObservableCollection<ControlList> stepList, ControlList toInsert, ControlList targetStep, int aboveOrBelow = 0)
+        public bool InsertAtSelectedPos(ObservableCollection<ControlList> stepList, ControlList toInsert, ControlList targetStep, int aboveOrBelow = 0)
         {
             // Only 0 (above) and 1 (below) are accepted. Any other value, an empty list or a null
             // argument returns false without inserting. Steps are matched by ProtocolId, not by
@@ -1078,7 +1080,7 @@ namespace BrinoRix
             }
         }
 
-        private bool RemoveStep(ObservableCollection<ControlList> listToRemoveFrom, ControlList stepToRemove)
+        public bool RemoveStep(ObservableCollection<ControlList> listToRemoveFrom, ControlList stepToRemove)
         {
             if (stepToRemove == null || listToRemoveFrom == null || listToRemoveFrom.Count == 0)
             {
@@ -1805,6 +1807,22 @@ namespace BrinoRix
         private void DragBar_MouseLeave(object sender, MouseEventArgs e)
         {
             this.Cursor = System.Windows.Input.Cursors.Arrow;
+        }
+
+        /// <summary>
+        /// A move with the left button held, further than the system drag distance from the press
+        /// ProtocolPanel_MouseDown recorded, drags the row's step; the tree's drag handler takes
+        /// the drop.
+        /// </summary>
+        private void DragBar_MouseMove(object sender, MouseEventArgs e)
+        {
+            Vector moved = e.GetPosition(null) - startPoint;
+            if (e.LeftButton == MouseButtonState.Pressed && (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance
+                || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance))
+            {
+                FrameworkElement dragBar = sender as FrameworkElement;
+                DragDrop.DoDragDrop(dragBar, dragBar.DataContext as ControlList, DragDropEffects.Move);
+            }
         }
 
 
