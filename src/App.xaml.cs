@@ -27,6 +27,8 @@ namespace BrinoRix
             // raised during startup are covered too.
             Current.DispatcherUnhandledException += Current_DispatcherUnhandledException;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
+            // A box bound to a number keeps what is typed ("4."), so decimals can be entered.
+            FrameworkCompatibilityPreferences.KeepTextBoxDisplaySynchronizedWithTextProperty = false;
         }
 
         private void ApplicationStart(object sender, StartupEventArgs e)

@@ -444,8 +444,8 @@ namespace BrinoRix
             var csc = button.DataContext as ConditionStatementControl;
             var condition = csc.ParentCondition;
 
-            // Despite the button's label, clicking OR switches the whole parent condition to AND.
-            // The AND button below switches it to OR. The mode belongs to the Condition, so every
+            // The OR button shows while the statements are joined by OR, so clicking it switches
+            // the whole parent condition to AND. The AND button below switches it to OR. The mode belongs to the Condition, so every
             // statement in it changes together.
             condition.ConditionAndOr = AndOr.AND;
         }

@@ -1898,10 +1898,10 @@ namespace BrinoRix
                 if (controlNode.IsLoop) {
                     UpdateSLimits(controlNode.ChildControlList);
                 } else if (controlNode.SLimitData != null) {
-                    // Fields that the protocol marks as not editable are reset to the protocol's
-                    // default limits. Increment steps and steps without defaults keep their
-                    // values.
-                    LimitData currDefaults = MainWindow.selectedProtocol.GetDefaultProtocolLimits(controlNode.ControlLabel);
+                    // Fields that the protocol marks as not editable are reset to the default
+                    // limits of the loaded configuration. Increment steps and steps without
+                    // defaults keep their values.
+                    LimitData currDefaults = ConfigurationService.INSTANCE.LoadedConfiguration.ControlPanels?.FirstOrDefault(c => c.ControlLabel == controlNode.ControlLabel)?.SLimitData;
                     if ("Increment Cycle Counter".Equals(controlNode.ControlLabel) || currDefaults == null) {
                         continue;
                     }
@@ -2484,7 +2484,7 @@ namespace BrinoRix
 
 
                 moreInformationSpecialButton.Click += (ss, ee) => {
-                     System.Diagnostics.Process.Start("https://www.thermal-chambers.example/products/thermal-chambers/");
+                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.thermal-chambers.example/products/thermal-chambers/") { UseShellExecute = true });
                  };
                 
                 bool userConfirmation = DialogUtils.ShowDoNotShowAgainErrorDialog("Set Temperature is meant to be paired with VALTELIN IP-enabled thermal temperature controllors. \r\nDuring the Set Temperature step, the cell will be in an Open Circuit Storage state until end step conditions are met.", moreInformationSpecialButton);

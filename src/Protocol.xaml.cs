@@ -1916,6 +1916,8 @@ namespace BrinoRix
         {
             var limits = Selected.SLimitData;
             ApplyLimitsToAllSteps(limits, TreeControlList);
+            // The selected step has a new copy too; its sliders are shown anew.
+            SetDisplayLimits();
         }
 
         private void ApplyLimitsToAllSteps(LimitData selectedLimits, ObservableCollection<ControlList> list)

@@ -171,9 +171,9 @@ namespace BrinoRix.ViewModel
                         fileToLoad = Path.ChangeExtension(fileToLoad, GlobalData.PRO2_File_Extension);
                     }
 
-                    // The name is claimed before the file is read, so a file that then fails still
-                    // holds its name in the caller's set. Matching ignores both extension and
-                    // folder, so two batch files with the same name count as already open.
+                    // The name is claimed before the file is read and given back when the file
+                    // fails or is refused. Matching ignores both extension and folder, so two
+                    // batch files with the same name count as already open.
                     if (MainWindowFiles.Add(Path.GetFileNameWithoutExtension(fileToLoad)))
                     {
                         currentFile = Path.GetFileName(fileToLoad);
@@ -182,7 +182,10 @@ namespace BrinoRix.ViewModel
                             protocolModel = HelperMethods.readProtocolFromFile(fileToLoad);
 
                         if (protocolModel == null || protocolModel.ProtocolStepList == null || protocolModel.ProtocolStepList.Count == 0)
+                        {
                             incorrectFileTypeNames.Add(currentFile);
+                            MainWindowFiles.Remove(Path.GetFileNameWithoutExtension(fileToLoad));
+                        }
                         else
                         {
                             // Checking if the charger type in the file matches the requested charger type
@@ -508,6 +511,7 @@ namespace BrinoRix.ViewModel
                 if (protocolModel.Charger != MainWindow.ChargerSelected && !areIncorrectChargersOverridden)
                 {
                     incorrectFileTypeNames.Add(Path.GetFileName(fileName));
+                    MainWindowFiles.Remove(Path.GetFileNameWithoutExtension(fileName));
                     continue;
                 }
                 // Readin the protocol models, then add them to the protocol view
@@ -515,6 +519,7 @@ namespace BrinoRix.ViewModel
                 if (readinProtocols == null)
                 {
                     incorrectFileTypeNames.Add(Path.GetFileName(fileName));
+                    MainWindowFiles.Remove(Path.GetFileNameWithoutExtension(fileName));
                     continue;
                 }
 
@@ -531,6 +536,7 @@ namespace BrinoRix.ViewModel
                     catch (Exception ex)
                     {
                         incorrectFileTypeNames.Add(Path.GetFileName(fileName));
+                        MainWindowFiles.Remove(Path.GetFileNameWithoutExtension(fileName));
                         LogService.WriteToErrorLog(this.GetType().ToString(), "CreateAndAddProtocols", ex.Message, ex.StackTrace);
                         continue;
                     }

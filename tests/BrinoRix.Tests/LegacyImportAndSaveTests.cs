@@ -7,21 +7,22 @@ namespace BrinoRix.Tests
     public class LegacyImportAndSaveTests
     {
         [Fact]
-        public void TheOld20AmpImportKeepsTheStepsAfterEachRepeatBlock()
+        public void TheOld20AmpImportKeepsTheStepsAfterEachRepeatBlockAndGivesEachConditionAModifier()
         {
             string[] lines =
             {
                 "[Repeat the step(s) below]", "[Repeat count 3]\r", "[Increment the cycle counter]", "[End repeat]",
                 "[Repeat the step(s) below]", "[Repeat count 2]\r", "[Increment the cycle counter]", "[End repeat]",
-                "[Increment the cycle counter]"
+                "[Increment the cycle counter]", "[CC-CV charge]", "[End CCCV charge]"
             };
             int start = 0;
 
             var steps = HelperMethods.parseOld20AmpText(lines, ref start);
 
-            Assert.Equal(new[] { GlobalData.StepType.Repeat, GlobalData.StepType.Repeat, GlobalData.StepType.Increment }, steps.ConvertAll(s => s.StepType));
+            Assert.Equal(new[] { GlobalData.StepType.Repeat, GlobalData.StepType.Repeat, GlobalData.StepType.Increment, GlobalData.StepType.cccvCharge }, steps.ConvertAll(s => s.StepType));
             Assert.Equal(new[] { 3, 2 }, new[] { steps[0].TimesToLoop, steps[1].TimesToLoop });
             Assert.Single(steps[1].ChildProtocolStepList);
+            Assert.All(steps[3].StepConditions, c => Assert.Equal("Any time", c.ConditionModifier));
         }
 
         [Theory]

@@ -9,7 +9,7 @@ namespace BrinoRix.Model.ProtocolModels
     public class StepConditionModel
     {
         public string ConditionType { get; set; }
-        public string ConditionModifier { get; set; }
+        public string ConditionModifier { get; set; } = "Any time";
         public AndOr ConditionAndOr { get; set; } = AndOr.OR;
         public List<ConditionDetailsModel> ConditionDetails { get; set; } = new List<ConditionDetailsModel>();
     }
