@@ -45,6 +45,9 @@ namespace BrinoRix
             Thread.CurrentThread.CurrentCulture = cultInfo;
             Thread.CurrentThread.CurrentUICulture = cultInfo;
 
+            // The dialog saves the chosen user and charger into this folder.
+            System.IO.Directory.CreateDirectory(GlobalData.ConfigurationPath);
+
             // Create Startup Dialog
             var startupDialog = new StartUpDialog();
             startupDialog.MinHeight = 100;

@@ -24,6 +24,10 @@ namespace BrinoRix
         }
 
         private ConfigurationModel config;
+        /// <summary>
+        /// The name Config was loaded or last saved with.
+        /// </summary>
+        private string loadedSaveName;
         public ConfigurationModel Config
         {
             get { return config; }
@@ -31,6 +35,7 @@ namespace BrinoRix
             {
                 if (value == config) return;
                 config = value;
+                loadedSaveName = value?.SaveName;
                 NotifyPropertyChanged();
                 ConditionsHost.Content = null;
             }
@@ -84,7 +89,8 @@ namespace BrinoRix
         }
 
         /// <summary>
-        /// Another user's configuration is saved as a new one of the logged-in user. The saved
+        /// Another user's configuration, or one saved under a new name, is saved as a new one of
+        /// the logged-in user; under its own name it is saved over. The saved
         /// configuration becomes the loaded one when it is the default or was loaded already, and
         /// the selected protocol takes it as the UpdateProtocolOnConfigSave setting says.
         /// </summary>
@@ -92,7 +98,7 @@ namespace BrinoRix
         {
             try
             {
-                if (Config.UserName != MainWindow.LoggedInUser)
+                if (Config.UserName != MainWindow.LoggedInUser || Config.SaveName != loadedSaveName)
                 {
                     Config.UserName = MainWindow.LoggedInUser;
                     Config.ID = ConfigurationModel.UniqueId.Next();
@@ -106,6 +112,7 @@ namespace BrinoRix
                     DialogUtils.showModernErrorDialog("The configuration could not be saved. Please check the logs.", this);
                     return;
                 }
+                loadedSaveName = Config.SaveName;
                 if (operation == ConfigOperation.SET_DEFAULT || isLoaded)
                 {
                     ConfigurationService.INSTANCE.LoadedConfiguration = Config.Copy();

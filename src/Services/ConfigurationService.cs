@@ -35,7 +35,8 @@ namespace BrinoRix.Services
 
         /// <summary>
         /// The configuration whose steps new protocols get: on first use the logged-in user's
-        /// default configuration, else the built-in steps of ControlPanelService.
+        /// default configuration, else the built-in steps of ControlPanelService, saved as that
+        /// user's default so StartUpDialog lists the user.
         /// </summary>
         public ConfigurationModel LoadedConfiguration
         {
@@ -128,7 +129,7 @@ namespace BrinoRix.Services
             ConfigurationModel config = GetAllConfigurationBases().FirstOrDefault(c => c.UserName == MainWindow.LoggedInUser && c.IsDefault);
             if (config == null)
             {
-                return new ConfigurationModel
+                config = new ConfigurationModel
                 {
                     ID = ConfigurationModel.UniqueId.Next(),
                     UserName = MainWindow.LoggedInUser,
@@ -137,6 +138,8 @@ namespace BrinoRix.Services
                     Date = DateTime.Now,
                     ControlPanels = new ObservableCollection<ControlList>(ControlPanelService.SetDefaultControlPanel())
                 };
+                SaveConfig(config, ConfigOperation.SET_DEFAULT);
+                return config;
             }
             // A configuration saved before a step type existed gets that type's default step.
             if (ControlPanelService.AddAnyMissingDefaultControlPanels(config.ControlPanels))

@@ -31,11 +31,5 @@ namespace BrinoRix.ViewModel
             NewUserName = userName;
             Window.GetWindow(this)?.Close();
         }
-
-        private void CancelBtn_Click(object sender, RoutedEventArgs e)
-        {
-            NewUserName = string.Empty;
-            Window.GetWindow(this)?.Close();
-        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for FirstFloor.ModernUI (not served by any package registry here): a dialog window
 // that shows its Content above a row of Buttons. OK and Yes close it with DialogResult true,
-// Cancel and No with false, Close and CloseCommand with no result.
+// Cancel and No with false, Close and CloseCommand with no result. OK and Yes answer Enter,
+// Cancel, No and Close answer Esc.
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -37,7 +38,7 @@ namespace FirstFloor.ModernUI.Windows.Controls
             CancelButton = CreateButton("cancel", false, false, true);
             YesButton = CreateButton("yes", true, true, false);
             NoButton = CreateButton("no", false, false, true);
-            CloseButton = CreateButton("close", null, true, false);
+            CloseButton = CreateButton("close", null, false, true);
 
             FrameworkElementFactory buttonsPanel = new FrameworkElementFactory(typeof(StackPanel));
             buttonsPanel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
