@@ -4,14 +4,13 @@ using FirstFloor.ModernUI.Windows.Controls;
 namespace BrinoRix
 {
     /// <summary>
-    /// Interaction logic for DontShowAgainDialog.xaml: a message with OK, or with Yes and No, and a
-    /// check box to remember the choice.
+    /// Interaction logic for DontShowAgainDialog.xaml: a message with Yes and No, and a check box
+    /// to remember the choice.
     /// </summary>
     public partial class DontShowAgainDialog : ModernWindow
     {
         public enum ButtonType
         {
-            Ok,
             YesOrNo
         }
 
@@ -23,17 +22,7 @@ namespace BrinoRix
             MessageTB.Text = message;
         }
 
-        public ButtonType ButtonTypeValue
-        {
-            get { return YesBtn.Visibility == Visibility.Visible ? ButtonType.YesOrNo : ButtonType.Ok; }
-            set
-            {
-                bool isYesOrNo = value == ButtonType.YesOrNo;
-                OkBtn.Visibility = isYesOrNo ? Visibility.Collapsed : Visibility.Visible;
-                YesBtn.Visibility = NoBtn.Visibility = isYesOrNo ? Visibility.Visible : Visibility.Collapsed;
-                YesBtn.IsDefault = isYesOrNo;
-            }
-        }
+        public ButtonType ButtonTypeValue { get; set; } = ButtonType.YesOrNo;
 
         /// <summary>
         /// The text of the check box.
@@ -50,14 +39,14 @@ namespace BrinoRix
         }
 
         /// <summary>
-        /// True when the dialog was closed with OK or Yes.
+        /// True when the dialog was closed with Yes.
         /// </summary>
         public bool isOkay()
         {
             return okay;
         }
 
-        private void OkBtn_Click(object sender, RoutedEventArgs e)
+        private void YesBtn_Click(object sender, RoutedEventArgs e)
         {
             okay = true;
             Close();

@@ -310,11 +310,6 @@ namespace BrinoRix
             SaveProtocol(selectedProtocol, string.IsNullOrEmpty(selectedProtocol.FilePath));
         }
 
-        private void SaveAs_Executed(object sender, ExecutedRoutedEventArgs e)
-        {
-            SaveProtocol(selectedProtocol, true);
-        }
-
         /// <summary>
         /// Saves only a protocol that passes validation; otherwise shows why it does not.
         /// </summary>

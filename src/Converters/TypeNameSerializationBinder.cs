@@ -7,8 +7,8 @@ namespace BrinoRix.Converters
 {
     /// <summary>
     /// Writes the "$type" of the EIS models as their bare class name ("GalvanostaticEISModel"), so
-    /// the files do not depend on namespaces or assembly names, and reads it back, with or without
-    /// a namespace, to the model of that name. Other types go through the default binder.
+    /// the files do not depend on namespaces or assembly names, and reads it back to the model of
+    /// that name. Other types go through the default binder.
     /// </summary>
     public class TypeNameSerializationBinder : ISerializationBinder
     {
@@ -32,8 +32,7 @@ namespace BrinoRix.Converters
 
         public Type BindToType(string assemblyName, string typeName)
         {
-            string name = typeName.Substring(typeName.LastIndexOf('.') + 1);
-            Type eisModelType = EISModelTypes.FirstOrDefault(t => t.Name == name);
+            Type eisModelType = EISModelTypes.FirstOrDefault(t => t.Name == typeName);
             return eisModelType ?? defaultBinder.BindToType(assemblyName, typeName);
         }
     }

@@ -14,10 +14,9 @@ namespace BrinoRix.Services
         /// </summary>
         public static bool IsLessThanVersion(string line, int major, int minor, int patch)
         {
-            Match match = Regex.Match(line ?? string.Empty, @"Version:\s*(\d+)\.(\d+)\.(\d+)");
+            Match match = Regex.Match(line, @"Version:\s*(\d+)\.(\d+)\.(\d+)");
             if (!match.Success)
             {
-                LogService.WriteToErrorLog(typeof(MigrationService).ToString(), nameof(IsLessThanVersion), "No version found in line: " + line, string.Empty);
                 return true;
             }
             Version version = new Version(int.Parse(match.Groups[1].Value), int.Parse(match.Groups[2].Value), int.Parse(match.Groups[3].Value));

@@ -1,4 +1,4 @@
-' Stand-in for MathNet.Symbolics (not served by any package registry here). It parses infix text
+' Stand-in for MathNet.Symbolics, with only the members this program calls. It parses infix text
 ' into an expression tree and evaluates it: numbers, identifiers, + - * / ^ (^ is right-associative
 ' and binds tighter than * and /), unary minus, brackets and the functions log, lg, ln, exp, cos,
 ' sin, tan, sec, csc and cot.

@@ -1,5 +1,5 @@
-// Stand-in for FirstFloor.ModernUI (not served by any package registry here): a dialog window
-// that shows its Content above a row of Buttons. OK and Yes close it with DialogResult true,
+// Stand-in for FirstFloor.ModernUI's ModernDialog, with only the members this program calls:
+// a dialog window that shows its Content above a row of Buttons. OK and Yes close it with DialogResult true,
 // Cancel and No with false, Close and CloseCommand with no result. OK and Yes answer Enter,
 // Cancel, No and Close answer Esc.
 using System.Collections.Generic;
@@ -85,15 +85,8 @@ namespace FirstFloor.ModernUI.Windows.Controls
                     Close();
                     return;
                 }
-                try
-                {
-                    // Closes a dialog shown with ShowDialog.
-                    DialogResult = result;
-                }
-                catch (System.InvalidOperationException)
-                {
-                    Close();
-                }
+                // Closes the dialog, which is always shown with ShowDialog.
+                DialogResult = result;
             };
             return button;
         }

@@ -1,5 +1,5 @@
-// Stand-in for FirstFloor.ModernUI (not served by any package registry here): a plain WPF
-// Window under the library's name, so the project's windows keep their base class.
+// Stand-in for FirstFloor.ModernUI's ModernWindow, with only the members this program calls: a
+// plain WPF Window under the library's name, so the program's windows keep their base class.
 using System.Windows;
 using System.Windows.Markup;
 

@@ -41,24 +41,24 @@ namespace BrinoRix.Tests
             }
         }
 
-        [Fact]
-        public void AModelTypeWrittenWithItsNamespaceIsReadToo()
-        {
-            string json = "{\"ProtocolStepList\":[{\"StepType\":18,\"GamryEISModel\":{\"$type\":\"BrinoRix.Model.EISModels.HybridEISModel, BrinoRix\",\"ACVoltage\":20.0}}]}";
-
-            ProtocolModel read = JsonService.DeserializeObject<ProtocolModel>(json);
-
-            Assert.Equal(20.0, Assert.IsType<HybridEISModel>(read.ProtocolStepList[0].GamryEISModel).ACVoltage);
-        }
-
         [Theory]
-        [InlineData("Version: 2.9.9", true)]
-        [InlineData("Version: 2.10.0", false)]
-        [InlineData("Version: 2.12.1", false)]
-        [InlineData("no version here", true)]
-        public void OnlyAnOlderVersionLineIsLessThanTheVersion(string line, bool isOlder)
+        [InlineData("Version: 2.10.0", 1)]
+        [InlineData("Version: 2.9.9", 0)]
+        public void ADataFileGivesItsProtocolOnlyFromVersion2_10On(string versionLine, int stepCount)
         {
-            Assert.Equal(isOlder, MigrationService.IsLessThanVersion(line, 2, 10, 0));
+            using (TempFolder folder = new TempFolder())
+            {
+                string[] lines = new string[18];
+                lines[7] = "Protocol: cell.pro2";
+                lines[14] = versionLine;
+                lines[17] = "{\"ProtocolStepList\":[{\"StepType\":1}]}";
+                string path = folder.File("cell.csv");
+                File.WriteAllLines(path, lines);
+
+                ProtocolModel read = HelperMethods.readProcessedDataFileForProtocolModel(path);
+
+                Assert.Equal(stepCount, read?.ProtocolStepList.Count ?? 0);
+            }
         }
     }
 }
