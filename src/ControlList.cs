@@ -230,10 +230,9 @@ namespace BrinoRix
             TemperatureTarget = newControlListValues.TemperatureTarget;
             // Assigned after TemperatureTarget for the same reason as the range flags above.
             TemperatureValidationState = newControlListValues.TemperatureValidationState;
-            // The source's EIS model instance is shared, not copied, so later edits to either
-            // step's model show in both. This replaces any model the SelectedEISModel assignment
-            // above created.
-            EISModel = newControlListValues.EISModel;
+            // The source's EIS model is copied, so later edits to either step's model stay in that
+            // step. This replaces any model the SelectedEISModel assignment above created.
+            EISModel = newControlListValues.EISModel?.Copy();
             
             ObservableCollection<Condition> copyConditions = new ObservableCollection<Condition>();
             if (newControlListValues.Conditions != null)

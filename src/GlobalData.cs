@@ -504,7 +504,7 @@ namespace BrinoRix
 
     public static List<string> VoltageUnitsList = new List<string>()
     {
-    CUA, CUMA, CUMAG, CUUA, CUAG, CUUAG, CUCXX, CUXXC
+    VoltageUnit, MiliVoltage
     };
 
     /// <summary>

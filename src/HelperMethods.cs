@@ -1481,10 +1481,9 @@ namespace BrinoRix
                                 hash.Add(GetNthIndex(lines[z], " and ", count3), " and ");
                             }
 
-                            // The joiners are keyed by their position in the line. The order of
-                            // the operators array, and therefore which joiner ends each later
-                            // clause, comes from this descending sort.
-                            var sortedByIndexList = hash.OrderByDescending(x => x.Key);
+                            // The joiners are keyed by their position in the line and sorted in
+                            // line order, so each clause ends at the next joiner.
+                            var sortedByIndexList = hash.OrderBy(x => x.Key);
 
                             tmpCond.ConditionDetails = new List<ConditionDetailsModel>();
 
@@ -1549,9 +1548,7 @@ namespace BrinoRix
                             {
                                 int c = GetNthIndex(lines[z], "when", 1);
                                 c += "when".Length;
-                                // The first clause ends at the joiner that
-                                // sortedByIndexList.First() gives, which is the joiner found at
-                                // the highest index.
+                                // The first clause ends at the first joiner in the line.
                                 int d = lines[z].IndexOf(sortedByIndexList.First().Value);
                                 string CondStatement = lines[z].Substring(c, d - c);
                                 string[] condStatements = GetConditionStatements(CondStatement.TrimEnd());
@@ -1609,7 +1606,7 @@ namespace BrinoRix
                                     c += "when".Length;
                                     if (count2 + 1 < operators.Length)
                                     {
-                                        d = GetNthIndex(lines[z], operators[count2 + 1], count2 + 2);
+                                        d = sortedByIndexList.ElementAt(count2 + 1).Key;
                                     }
                                     else
                                     {

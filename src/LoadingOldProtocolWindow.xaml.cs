@@ -40,9 +40,9 @@ namespace BrinoRix
         {
             var textBox = sender as TextBox;
 
-            // Matches any run of characters other than digits, '|', '.', 'e' and '-'. A match sets
+            // Matches any run of characters other than digits, '.', 'e' and '-'. A match sets
             // Handled, so the text never reaches the box.
-            string strRegex = @"([^0-9|\.e-])+";
+            string strRegex = @"([^0-9\.e-])+";
             System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(strRegex);
 
             // if the user enters something that isn't valid

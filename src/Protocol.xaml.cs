@@ -1448,6 +1448,9 @@ namespace BrinoRix
             ControlList newControl;
             ControlList selected = TreeList.SelectedItem as ControlList;
             ControlList lasItemControl = selected;
+            // A configuration with no steps has no default step to add.
+            if (defaultListOfControlsNoLoop.Count == 0)
+                return;
             newControl = addProtocolControl(TreeControlList, defaultListOfControlsNoLoop.ElementAt(0).copy(false), lasItemControl);
             UpdateLineNumbers();
             TreeViewItem loadedGridItemContainer = FindTreeViewSelectedItemContainer(TreeList, newControl);
@@ -1851,8 +1854,8 @@ namespace BrinoRix
                 e.Handled = true;
                 return;
             }
-            if (box.Text != "")
-                preivousLoopNumber = int.Parse(box.Text);
+            if (box.Text != "" && int.TryParse(box.Text, out int boxNumber))
+                preivousLoopNumber = boxNumber;
 
             //If the entered number is > LoopMax, cancel binding and keep previously entered value
             if (thisNumber < 0 || thisNumber > GlobalData.LoopMax)
@@ -1868,7 +1871,7 @@ namespace BrinoRix
             // Catches totals above GlobalData.LoopMax that build up from several accepted
             // keystrokes. Example: "12" followed by "3" gives "123"; if that exceeds LoopMax, the
             // box returns to "12".
-            if (senderBox.Text != "" && int.Parse(senderBox.Text) > GlobalData.LoopMax)
+            if (int.TryParse(senderBox.Text, out int loopCount) && loopCount > GlobalData.LoopMax)
             {
                 senderBox.Text = preivousLoopNumber.ToString();
             }

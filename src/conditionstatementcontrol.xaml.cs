@@ -1070,8 +1070,8 @@ namespace BrinoRix
                         operationStepLowerLimit = lastControlLimitData.CurrentOperationLowerValue;
                     }
                     break;
-                // These left sides have no operating limit to compare against. They return without
-                // changing either warning flag.
+                // These left sides have no operating limit to compare against. They clear both
+                // warnings and return.
                 case "Δt":
                 case "time":
                 case "step time":
@@ -1091,6 +1091,8 @@ namespace BrinoRix
                 case "Last Cycle Charge Cap.":
                 case "Last Cycle Discharge Cap.":
                     //no op on these, they don't violate safe operation standards
+                    conditionStatementControl.IsGlobalLimitsOutOfRange = false;
+                    conditionStatementControl.IsStepLimitsOutOfRange = false;
                     return;
                 default:
                     // An unknown left side is logged, and both flags are left as they were.

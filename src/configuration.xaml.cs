@@ -219,7 +219,7 @@ namespace BrinoRix
 
             // Typed text with any character outside this class is blocked: "5", "." and "e" pass,
             // "a" does not.
-            var regex = @"([^0-9|\.e-])+";
+            var regex = @"([^0-9\.e-])+";
 
             Regex NonNumericEntryRegEx = new Regex(regex);
             e.Handled = NonNumericEntryRegEx.IsMatch(e.Text);

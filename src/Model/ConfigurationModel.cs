@@ -7,13 +7,12 @@ using Newtonsoft.Json;
 
 namespace BrinoRix.Model
 {
-    public class ConfigurationModel
+    public class ConfigurationModel : INotifyPropertyChanged
     {
         private int id;
         private bool isDefault;
         /// <summary>
-        /// These strings start out null. Equals calls methods on the argument's UserName and
-        /// Description, so a null value there throws.
+        /// These strings start out null; Equals treats two null values as equal.
         /// </summary>
         private string saveName;
         private string userName;
@@ -83,13 +82,11 @@ namespace BrinoRix.Model
             {
                 return false;
             }
-            // A null UserName on this side compares as unequal, but a null on cm throws
-            // NullReferenceException.
-            if (!cm.UserName.Equals(this.UserName))
+            if (!string.Equals(cm.UserName, this.UserName))
             {
                 return false;
             }
-            if (!cm.Description.Equals(this.Description))
+            if (!string.Equals(cm.Description, this.Description))
             {
                 return false;
             }

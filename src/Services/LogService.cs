@@ -33,8 +33,9 @@ namespace BrinoRix.Services
                 StreamWriter sw = new StreamWriter(fs);
                 sw.Close();
                 fs.Close();
-                FileStream logFile = new FileStream(GlobalData.DefaultBrinoRixErrorLogFilePath, FileMode.Append, FileAccess.Write);
-                StreamWriter sWriter = new StreamWriter(logFile);
+                // The using declarations close the log file even when a write throws.
+                using FileStream logFile = new FileStream(GlobalData.DefaultBrinoRixErrorLogFilePath, FileMode.Append, FileAccess.Write);
+                using StreamWriter sWriter = new StreamWriter(logFile);
                 sWriter.WriteLine("Product: GALRETIA Protocol v2.12.1");
                 sWriter.WriteLine("Date/Time: " + DateTime.Now.ToString(GlobalData.DefaultDateTimeFormat));
                 sWriter.WriteLine("Class: " + className);

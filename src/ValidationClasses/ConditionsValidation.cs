@@ -300,7 +300,7 @@ namespace BrinoRix.ValidationClasses
             {
                 LogService.WriteToErrorLog(GetType().ToString(), "isInvalid", e.Message, e.StackTrace);
                 errors.AppendLine("Exception occured while validating conditions.");
-                return false;
+                return true;
             }
         }
 
@@ -342,7 +342,7 @@ namespace BrinoRix.ValidationClasses
                     {
                         break;
                     }
-                    if (!(conditionBlock.ConditionLabel.Equals("End step") && (conditionBlock.ConditionModifier.Equals("Any time") || conditionBlock.ConditionModifier.Equals("During CV"))))
+                    if (!(conditionBlock.ConditionLabel.Equals("End step") && ("Any time".Equals(conditionBlock.ConditionModifier) || "During CV".Equals(conditionBlock.ConditionModifier))))
                     {
                         continue;
                     }

@@ -25,17 +25,17 @@ namespace BrinoRix.ValidationClasses
         #region Validation Rule Overrides
 
         /// <summary>
-        /// Accepts a loop count of 2 or more. A null value is treated as 2 and passes.
+        /// Accepts a loop count of 2 or more. A null value is treated as 2 and passes; text that is
+        /// not a whole number fails with ErrorMessage.
         /// </summary>
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
             ValidationResult result = new ValidationResult(true, null);
 
             int resultNum = 2;
-            if(value != null)
+            if(value != null && !int.TryParse(value.ToString(), out resultNum))
             {
-                // int.Parse throws on text that is not a whole number.
-                resultNum = int.Parse(value.ToString());
+                return new ValidationResult(false, ErrorMessage);
             }
 
             // Example: "1" or "0" fails with ErrorMessage. "2" passes.

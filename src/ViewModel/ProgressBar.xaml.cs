@@ -125,14 +125,14 @@ namespace BrinoRix.ViewModel
         /// list and is then renamed to the PRO2 extension. The name without extension must be new
         /// to MainWindowFiles, or it is listed as already open. A model with no steps is listed as
         /// failed. A charger mismatch is still kept, but it is also listed for confirmation later.
-        /// Any exception stops the whole batch.
+        /// Any exception lists the file being read as failed and stops the whole batch.
         /// </summary>
         public bool OpenFilesTask()
         {
             //Get all protocol models 
+            string fileToLoad = "";
             try
             {
-                string fileToLoad = "";
                 for (int i = 0; i < FilePathsToOpen.Length; i++)
                 {
                     // Progress is reported before the cancellation check, using the zero-based
@@ -154,9 +154,8 @@ namespace BrinoRix.ViewModel
 
                     ProtocolModel protocolModel = null;
 
-                    // The check is case-insensitive and matches ".csv" anywhere in the path, not
-                    // only as the extension.
-                    if (fileToLoad.ToLower().Contains(".csv"))
+                    // The check is case-insensitive and matches ".csv" as the extension only.
+                    if (Path.GetExtension(fileToLoad).ToLower() == ".csv")
                     {
                         protocolModel = HelperMethods.readProcessedDataFileForProtocolModel(fileToLoad);
                         //only get the one with actual protocol here, not just charge and discharge
@@ -208,6 +207,11 @@ namespace BrinoRix.ViewModel
             catch (Exception ex)
             {
                 LogService.WriteToErrorLog(this.GetType().ToString(), "OpenFilsTask", ex.Message, ex.StackTrace);
+                // The file being read is listed as failed and gives back the name it claimed; the
+                // files after it are not read.
+                incorrectFileTypeNames.Add(Path.GetFileName(fileToLoad));
+                if (currentFile == Path.GetFileName(fileToLoad) && !FileNameToProtocolModelMap.ContainsKey(fileToLoad))
+                    MainWindowFiles.Remove(Path.GetFileNameWithoutExtension(fileToLoad));
                 return false;
             }
         }
@@ -396,8 +400,8 @@ namespace BrinoRix.ViewModel
         }
 
         /// <summary>
-        /// The checkbox starts ticked. Its state is passed back through the ref on both Yes and No.
-        /// The result is true only when Yes gave a true DialogResult.
+        /// The checkbox starts ticked. Its state is passed back through the ref on Yes; No passes
+        /// false. The result is true only when Yes gave a true DialogResult.
         /// </summary>
         private bool ShowIncorrectChargerFilesDialog(ref bool AreStepLimitsDefaulted)
         {
@@ -441,7 +445,7 @@ namespace BrinoRix.ViewModel
 
             dlgIncorrectChargers.Owner = referenceDlg;
             dlgIncorrectChargers.ShowDialog();
-            AreStepLimitsDefaulted = ForceDefaultStepLimitsCheckBox.IsChecked.Value;
+            AreStepLimitsDefaulted = ForceDefaultStepLimitsCheckBox.IsChecked.Value && dlgIncorrectChargers.DialogResult == true;
 
             // A dialog closed without a result counts as No.
             return dlgIncorrectChargers.DialogResult.HasValue && dlgIncorrectChargers.DialogResult.Value;
@@ -490,9 +494,9 @@ namespace BrinoRix.ViewModel
 
         /// <summary>
         /// If the mismatch dialog is declined, mismatched models move to incorrectFileTypeNames
-        /// instead of being added. A ticked reset box resets and locks step limits on every model
-        /// in the batch, not only the mismatched ones. A failed reset drops that file and logs the
-        /// error.
+        /// instead of being added. A reset box ticked on Yes resets and locks step limits on every
+        /// model in the batch, not only the mismatched ones. A failed reset drops that file and
+        /// logs the error.
         /// </summary>
         private void CreateAndAddProtocols()
         {

@@ -36,6 +36,15 @@ namespace BrinoRix.Tests
         }
 
         [Fact]
+        public void ALegacyConditionLineWithOrAndAndGivesEachClauseInOrder()
+        {
+            ProtocolStepModel step = Assert.Single(HelperMethods.BuildLegacyProtocolStepList(new[] { "[1: Constant_current_charge: 2 A to 4.2 V]",
+                "    [End step when voltage > 4.2 V or when Δt > 300 seconds and when step time > 2 hours]" }, 0));
+
+            Assert.Equal(new[] { "voltage", "Δt", "step time" }, step.StepConditions[0].ConditionDetails.ConvertAll(d => d.LeftSideCondition));
+        }
+
+        [Fact]
         public void AFailedSafeFileSaveReturnsFalse()
         {
             using (TempFolder folder = new TempFolder())
