@@ -594,22 +594,22 @@ namespace BrinoRix
             switch (LeftSideCondition)
             {
                 case "Δt":
-                    RightSideCondition = "300";
+                    RightSideCondition = GlobalData.DeltaTDefaultValue;
                     break;
                 case "ΔV":
-                    RightSideCondition = "0.005";
+                    RightSideCondition = GlobalData.DeltaVDefaultValue;
                     break;
                 case "ΔI":
-                    RightSideCondition = "10";
+                    RightSideCondition = GlobalData.DeltaIDefaultValue;
                     break;
                 case "abs(I)":
-                    RightSideCondition = "50";
+                    RightSideCondition = GlobalData.AbsIDefaultValue;
                     break;
                 case "hold time":
-                    RightSideCondition = "15";
+                    RightSideCondition = GlobalData.HoldTimeDefaultValue;
                     break;
                 case "step time":
-                    RightSideCondition = "10";
+                    RightSideCondition = GlobalData.StepTimeDefaultValue;
                     break;
                 case "Cell Temperature":
                 // The default of 50 is used only when it lies strictly inside the global
@@ -618,22 +618,22 @@ namespace BrinoRix
                 case "temperature":
                     //use the default only if it lies within the global limits
                     if (MainWindow.GLimits != null && 50 < MainWindow.GLimits.TempOperationUpperValue && 50 > MainWindow.GLimits.TempOperationLowerValue)
-                        RightSideCondition = "50";
+                        RightSideCondition = GlobalData.TemperatureDefaultValue;
                     else
                         RightSideCondition = MainWindow.GLimits.TempOperationLowerValue.ToString();
                     break;
                 case "Temperature Variance":
-                    RightSideCondition = "1";
+                    RightSideCondition = GlobalData.TemperatureVarianceDefaultValue;
                     break;
                 case "Temperature Hold":
-                    RightSideCondition = "15";
+                    RightSideCondition = GlobalData.TemperatureHoldDefaultValue;
                     break;
                 case "voltage":
                 case "ref voltage":
                     // The same rule applies for voltage with 4.2. Limits of 2.5 to 4.3 give "4.2",
                     // while limits of 2.0 to 4.0 give "2".
-                    if (MainWindow.GLimits != null && 4.2 < MainWindow.GLimits.VoltageOperationUpperValue && 4.2 > MainWindow.GLimits.VoltageOperationLowerValue)
-                        RightSideCondition = 4.2.ToString();
+                    if (MainWindow.GLimits != null && GlobalData.VDefaultValue < MainWindow.GLimits.VoltageOperationUpperValue && GlobalData.VDefaultValue > MainWindow.GLimits.VoltageOperationLowerValue)
+                        RightSideCondition = GlobalData.VDefaultValue.ToString();
                     else
                         RightSideCondition = MainWindow.GLimits.VoltageOperationLowerValue.ToString();
                     break;
@@ -642,7 +642,7 @@ namespace BrinoRix
                 case "Last Cycle Charge Cap.":
                 case "Last Cycle Discharge Cap.":
                 case "Step Capacity":
-                    RightSideCondition = "3";
+                    RightSideCondition = GlobalData.CapacityDefaultValue;
                     break;
                 case "Cumulative Capacity":
                     // When the condition is not yet attached to a step, the selected step of the
@@ -652,7 +652,7 @@ namespace BrinoRix
                     {
                         case "Constant Current Charge":
                         case "CC-CV Charge":
-                            RightSideCondition = (40.ToString() ?? "");
+                            RightSideCondition = GlobalData.CumulativeCapacityDefaultValue.ToString();
                             ConditionOperator = ">";
                             break;
                         // Discharge steps get a negative default, -40 with "<". The operator set
@@ -660,27 +660,27 @@ namespace BrinoRix
                         // "<" is in that list for end steps.
                         case "Constant Current Discharge":
                         case "CC-CV Discharge":
-                            RightSideCondition = ((-40).ToString() ?? "");
+                            RightSideCondition = (-GlobalData.CumulativeCapacityDefaultValue).ToString();
                             ConditionOperator = "<";
                             break;
                         default:
-                            RightSideCondition = (40.ToString() ?? "");
+                            RightSideCondition = GlobalData.CumulativeCapacityDefaultValue.ToString();
                             ConditionOperator = ">";
                             break;
                     }
                     break;
                 case "(%) Step Capacity":
                 case "(%) Cumulative Capacity":
-                    RightSideCondition = "50";
+                    RightSideCondition = GlobalData.PercentCapacityDefaultValue;
                     break;
                 case "ΔQ":
-                    RightSideCondition = "0.1";
+                    RightSideCondition = GlobalData.DeltaCapacityDefaultValue;
                     break;
                 case "abs(dI/dt)":
-                    RightSideCondition = "0.01";
+                    RightSideCondition = GlobalData.dIdtDefaultValue;
                     break;
                 case "abs(dV/dt)":
-                    RightSideCondition = "0.01";
+                    RightSideCondition = GlobalData.dvdtDefaultValue;
                     break;
                 case "Zero (0)":
                     // Zero (0) gets placeholder text rather than a number. Because the text is not

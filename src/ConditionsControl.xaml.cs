@@ -163,7 +163,7 @@ namespace BrinoRix
             
                 else if (selectedItem == "Create New")
                 {
-                    var viewModule = new NewVariableCreation(viewModel.CustomVariablesDisplay.Count - 5)
+                    var newVariableWindow = new NewVariableCreation(viewModel.CustomVariablesDisplay.Count - 5)
                     {
                         MinHeight = 100,
                         MinWidth = 100,
@@ -171,9 +171,9 @@ namespace BrinoRix
                         Width = 300,
                     };
 
-                    viewModule.ShowDialog();
+                    newVariableWindow.ShowDialog();
 
-                    var newVariable = viewModule.VariableName;
+                    var newVariable = newVariableWindow.VariableName;
 
                     // Cancelling, or entering nothing, falls back to the first entry. So
                     // CustomVariablesDisplay must hold at least one item here and in the later
@@ -1091,10 +1091,10 @@ namespace BrinoRix
             try
             {
                 // The dialog edits the step's EISModel, which is passed to the view.
-                var viewModule = new GamryEISModelView(protocolControlPanel.EISModel);
+                var eisModelView = new GamryEISModelView(protocolControlPanel.EISModel);
                 var dialog = new ModernDialog
                 {
-                    Content = viewModule,
+                    Content = eisModelView,
                     Height = 850,
                 };
                 dialog.Buttons = new Button[] {dialog.OkButton, dialog.CloseButton};

@@ -552,38 +552,38 @@ namespace BrinoRix
             //Read in End Step Conditions
             if (lines[i].Contains("[Storage_time")) {
                 string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                string m = words[1];
-                string n = "";
+                string value = words[1];
+                string unit = "";
                 foreach (var temp in GlobalData.RightSideConditionUnits) {
                     // Unit tokens end in two characters that are cut off before the lookup (for
                     // example "hours]\r" gives "hours"). The singular "hour" is mapped to "hours".
                     if (temp.Equals(words[2].Substring(0, words[2].Length - 2))) {
-                        n = temp;
+                        unit = temp;
                     } else if (words[2].Substring(0, words[2].Length - 2) == "hour") {
-                        n = "hours";
+                        unit = "hours";
                     }
                 }
                 // A storage time becomes an end condition that fires when the step time passes the
                 // value.
-                EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "step time", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "step time", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
             } else if (lines[i].Contains("Maximum_current") || lines[i].Contains("Charge_current") ||
                  lines[i].Contains("Discharge_current") || lines[i].Contains("Maximum_abs._current")) {
                 string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                string m = words[1];
-                string n = "";
+                string value = words[1];
+                string unit = "";
                 foreach (var temp in GlobalData.RightSideConditionUnits) {
                     if (temp.Equals(words[2].Substring(0, words[2].Length - 2))) {
-                        n = temp;
+                        unit = temp;
                     } else if (words[2].Substring(0, words[2].Length - 2) == "hour") {
-                        n = "hours";
+                        unit = "hours";
                     }
                 }
-                tempParent.Current = m;
-                tempParent.CurrentUnitSelected = n;
+                tempParent.Current = value;
+                tempParent.CurrentUnitSelected = unit;
             } else if (lines[i].Contains("Charge_voltage") || lines[i].Contains("Discharge_voltage")) {
                 string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                string m = words[1];
-                tempParent.Voltage = m;
+                string value = words[1];
+                tempParent.Voltage = value;
             } else if (lines[i].Contains("[Trip conditions]")) {
                 // This loop moves i until it reaches "[End trip conditions]". It has no bound on
                 // the array length, so a missing end marker runs past the last line.
@@ -593,76 +593,76 @@ namespace BrinoRix
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
                         // The value and unit positions differ for each trip phrase because the
                         // phrases have different word counts before the number.
-                        string m = words[8];
-                        string n = "";
+                        string value = words[8];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[9].Substring(0, words[9].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[9].Substring(0, words[9].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "voltage", ConditionOperator = "<", RightSideCondition = m, RightSideUnits = n });
+                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "voltage", ConditionOperator = "<", RightSideCondition = value, RightSideUnits = unit });
                     } else if (lines[i].Contains("End step if total step time")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[10];
-                        string n = "";
+                        string value = words[10];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[11].Substring(0, words[11].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[11].Substring(0, words[11].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "step time", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "step time", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
                     } else if (lines[i].Contains("End step if hold time")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[9];
-                        string n = "";
+                        string value = words[9];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[10].Substring(0, words[10].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[10].Substring(0, words[10].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "hold time", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "hold time", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
                     } else if (lines[i].Contains("End step if absolute current")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[9];
-                        string n = "";
+                        string value = words[9];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[10].Substring(0, words[10].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[10].Substring(0, words[10].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "abs(I)", ConditionOperator = "<", RightSideCondition = m, RightSideUnits = n });
+                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "abs(I)", ConditionOperator = "<", RightSideCondition = value, RightSideUnits = unit });
                     } else if (lines[i].Contains("End step if step capacity")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[9];
-                        string n = "";
+                        string value = words[9];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[10].Substring(0, words[10].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[10].Substring(0, words[10].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "Step Capacity", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "Step Capacity", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
                     } else if (lines[i].Contains("End step if step time")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[9];
-                        string n = "";
+                        string value = words[9];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[10].Substring(0, words[10].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[10].Substring(0, words[10].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "step time", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                        EndConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "step time", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
                     }
                     i++;
                 }
@@ -672,40 +672,40 @@ namespace BrinoRix
                 while (!lines[i].Contains("[End save conditions]")) {
                     if (lines[i].Contains("Save data if ∆T")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[8];
-                        string n = "";
+                        string value = words[8];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[9].Substring(0, words[9].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[9].Substring(0, words[9].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        SaveConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "Δt", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                        SaveConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "Δt", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
                     } else if (lines[i].Contains("Save data if ∆V")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[8];
-                        string n = "";
+                        string value = words[8];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[9].Substring(0, words[9].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[9].Substring(0, words[9].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        SaveConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "ΔV", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                        SaveConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "ΔV", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
                     } else if (lines[i].Contains("Save data if ∆I")) {
                         string[] words = lines[i].Trim((char)Chars.SPACE).Split((char)Chars.SPACE);
-                        string m = words[8];
-                        string n = "";
+                        string value = words[8];
+                        string unit = "";
                         foreach (var temp in GlobalData.RightSideConditionUnits) {
                             if (temp.Equals(words[9].Substring(0, words[9].Length - 2))) {
-                                n = temp;
+                                unit = temp;
                             } else if (words[9].Substring(0, words[9].Length - 2) == "hour") {
-                                n = "hours";
+                                unit = "hours";
                             }
                         }
-                        SaveConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "ΔI", ConditionOperator = ">", RightSideCondition = m, RightSideUnits = n });
+                        SaveConditions.Add(new ConditionDetailsModel() { LeftSideCondition = "ΔI", ConditionOperator = ">", RightSideCondition = value, RightSideUnits = unit });
                     }
                     i++;
                 }

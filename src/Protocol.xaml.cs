@@ -1432,7 +1432,6 @@ namespace BrinoRix
 
             if (treeViewItem != null)
             {
-                MouseButton a = e.ChangedButton;
                 if ((Keyboard.Modifiers & ModifierKeys.Control) != ModifierKeys.Control && !SelectedElements.Contains(treeViewItem.DataContext as ControlList))
                 {
                     DeSelectAllSelected();

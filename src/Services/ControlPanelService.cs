@@ -87,11 +87,11 @@ namespace BrinoRix.Services
                         // Only an exact "0.1" string is raised to "1"; other values, including
                         // "0.10" or ".1", are left alone, so a second pass finds nothing and
                         // returns false.
-                        if (stmt.LeftSideCondition == "Temperature Variance" && stmt.rightSideCondition == "0.1")
+                        if (stmt.LeftSideCondition == "Temperature Variance" && stmt.rightSideCondition == GlobalData.LegacyTemperatureVarianceDefaultValue)
                         {
                             // The statement is changed in place, so the caller's collection sees
                             // the new value even though it was read through the copied list.
-                            stmt.rightSideCondition = "1";
+                            stmt.rightSideCondition = GlobalData.TemperatureVarianceDefaultValue;
                             bSaveProtocol = true;
                         }
                     }
@@ -163,7 +163,7 @@ namespace BrinoRix.Services
                     isLoop = true;
                     hasCurrentAndVoltage = false;
                     loop = 2;
-                    controlDescription = "Massa nunc, accumsan non elit euismod consectetuer quam dictum, et nibh urna accumsan hac diam in, penatibus fermentum fermentum ut neque turpis, eu consequat. Ac ante quisque dui. ";
+                    controlDescription = GlobalData.LoopDesc;
                     conditions = new ObservableCollection<Condition>();
                     break;
                     
@@ -181,33 +181,33 @@ namespace BrinoRix.Services
                     current = GlobalData.ConstantCurrentChargeAmpDefault.ToString();
                     // Charge steps default to 4.2 and discharge steps to 2.8. ToString uses the
                     // current culture, so the decimal separator follows the machine's settings.
-                    voltage = (4.2).ToString();
+                    voltage = GlobalData.VDefaultValue.ToString();
                     conditions = conditionsData.CC;
-                    controlDescription = "Sed lacinia, vehicula tristique rhoncus eu ac, condimentum purus pretium eleifend vel dui, habitant velit et etiam, metus aptent ultricies metus dui placerat elementum. Leo accumsan nulla quam maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed.";
+                    controlDescription = GlobalData.ConstantCurrentChargeDesc;
                     slimitData = MainWindow.GLimits.Copy(LimitType.Step);
                     break;
                     
                 case ("Constant Current Discharge"):
                     current = GlobalData.ConstantCurrentDischargeAmpDefault.ToString();
-                    voltage = (2.8).ToString();
+                    voltage = GlobalData.VDefaultDischargeValue.ToString();
                     conditions = conditionsData.CCD;
-                    controlDescription = "Et vehicula lobortis, porta velit nisl aenean, ipsum eleifend aptent justo ante, sit in risus enim non, nulla ligula sed duis. Fusce aptent nunc, integer eu pretium sit libero. Nec est pulvinar. Arcu laoreet lectus volutpat eleifend ridiculus nibh, tenetur eget et massa fusce est, tortor pellentesque in a eu neque quis";
+                    controlDescription = GlobalData.ConstantCurrentDischargeDesc;
                     slimitData = MainWindow.GLimits.Copy(LimitType.Step);
                     break;
                     
                 case ("CC-CV Charge"):
                     current = GlobalData.CCCVChargeAmpDefault.ToString();
-                    voltage = (4.2).ToString();
+                    voltage = GlobalData.VDefaultValue.ToString();
                     conditions = conditionsData.CCCV;
-                    controlDescription = "Sed lacinia, vehicula tristique rhoncus eu ac, condimentum purus pretium eleifend vel dui, habitant velit et etiam, metu.";
+                    controlDescription = GlobalData.CCCVChargeDesc;
                     slimitData = MainWindow.GLimits.Copy(LimitType.Step);
                     break;
                     
                 case ("CC-CV Discharge"):
                     current = GlobalData.CCCVDischargeAmpDefault.ToString();
-                    voltage = (2.8).ToString();
+                    voltage = GlobalData.VDefaultDischargeValue.ToString();
                     conditions = conditionsData.CCCVD;
-                    controlDescription = "maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed quis nullam. Tempor quam consectetuer. Justo lorem, etiam sed sodales ferm.";
+                    controlDescription = GlobalData.CCCVDischargeDesc;
                     slimitData = MainWindow.GLimits.Copy(LimitType.Step);
                     break;
 
@@ -238,7 +238,7 @@ namespace BrinoRix.Services
             controlList.Voltage = voltage;
             // Every template starts at a target of "25", including steps that do not set a
             // temperature.
-            controlList.TemperatureTarget = "25";
+            controlList.TemperatureTarget = GlobalData.TemperatureTargetDefault;
             // Conditions is wrapped in a new collection, so adding or removing conditions on this
             // step leaves the ConditionsData collection unchanged.
             controlList.Conditions = new ObservableCollection<Condition>(conditions);

@@ -228,9 +228,9 @@ namespace BrinoRix.ViewModel
             }
             else
             {
-                var HashSet = new HashSet<string>();
-                HashSet.Add(fileName);
-                ExtensionToFileNameSetMap.TryAdd(extension, HashSet);
+                var fileNames = new HashSet<string>();
+                fileNames.Add(fileName);
+                ExtensionToFileNameSetMap.TryAdd(extension, fileNames);
             }
         }
 
@@ -242,7 +242,7 @@ namespace BrinoRix.ViewModel
         {
             int intPercentage = 0;
             int totalFiles = FilePathsToOpen.Length;            
-            float percent = ((float)i / (float)totalFiles);
+            float percent = (float)i / totalFiles;
 
             intPercentage = (int)(percent * 100);
             if (intPercentage == 0)
@@ -260,7 +260,7 @@ namespace BrinoRix.ViewModel
         private void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             if (e.ProgressPercentage != 0)
-                this.progressBar.Value = (float)e.ProgressPercentage;
+                this.progressBar.Value = e.ProgressPercentage;
             
 
             progressText.Text = "Reading file: " + currentFile;
