@@ -156,8 +156,8 @@ namespace BrinoRix
 
             else
             {
-                ld.CurrentOperationMaximum = 999999;
-                ld.CurrentOperationMinimum = -999;
+                ld.CurrentOperationMaximum = GlobalData.OCVUnsetMaxVal;
+                ld.CurrentOperationMinimum = GlobalData.OCVUnsetMinVal;
             }
             ld.TempOperationMaximum = MainWindow.GLimits.TempOperationUpperValue;
             ld.TempOperationMinimum = MainWindow.GLimits.TempOperationLowerValue;

@@ -46,9 +46,9 @@ namespace BrinoRix
                 {
                     // ReadGlobalLimits matches lines by their key names, so these key spellings
                     // are part of the file format.
-                    outputFile.WriteLine("Valtelin GALRETIA Protocol File");
-                    outputFile.WriteLine("Version: 2.12.1");
-                    outputFile.WriteLine("Date Saved:" + DateTime.Now.ToString());
+                    outputFile.WriteLine(GlobalData.SaveFileHeaderTitle);
+                    outputFile.WriteLine(GlobalData.SaveFileHeaderVersion);
+                    outputFile.WriteLine(GlobalData.SaveFileHeaderDateSaveLabel + DateTime.Now.ToString());
                     outputFile.WriteLine("[GlobalConditions:]");
                     outputFile.WriteLine(string.Format("GCMinOperationTemp {0}", globalLimits.TempOperationLowerValue.ToString()));
                     outputFile.WriteLine(string.Format("GCMaxOperationTemp {0}", globalLimits.TempOperationUpperValue.ToString()));
@@ -88,9 +88,9 @@ namespace BrinoRix
 
                 using (StreamWriter outputFile = new StreamWriter("C:\\Valtelin\\GALRETIA System\\" + MainWindow.ChargerSelected.ToString() + "SystemLimits.txt", false))
                 {
-                    outputFile.WriteLine("Valtelin GALRETIA Protocol File");
-                    outputFile.WriteLine("Version: 2.12.1");
-                    outputFile.WriteLine("Date Saved:" + DateTime.Now.ToString());
+                    outputFile.WriteLine(GlobalData.SaveFileHeaderTitle);
+                    outputFile.WriteLine(GlobalData.SaveFileHeaderVersion);
+                    outputFile.WriteLine(GlobalData.SaveFileHeaderDateSaveLabel + DateTime.Now.ToString());
                     outputFile.WriteLine("[SystemConditions:]");
                     // setSystemLimitsFromFile matches these key spellings, so they must not be
                     // changed independently.
@@ -2581,7 +2581,7 @@ namespace BrinoRix
             protocolModel.Charger = MainWindow.ChargerSelected;
             // The timestamp and version here are written into every saved protocol JSON.
             protocolModel.LastUpdated = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            protocolModel.Version = "2.12.1";
+            protocolModel.Version = GlobalData.SoftwareVersion;
             protocolModel.ProtocolStepList = new List<ProtocolStepModel>();
             foreach (ControlList controlNode in protocolControlList) {
                 ProtocolStepModel newProtocolStep = ConvertProtocolStepToProtocolStepModel(controlNode);

@@ -12,7 +12,7 @@ namespace BrinoRix.Model
 	{
 		public List<ConfigurationBase> configBaseList;
 
-		public string version = "Version: 2.12.1";
+		public string version = GlobalData.SaveFileHeaderVersion;
 
 		/// <summary>
 		/// Parameterless constructor so a deserializer can create the object and fill the public

@@ -36,7 +36,7 @@ namespace BrinoRix.Services
                 // The using declarations close the log file even when a write throws.
                 using FileStream logFile = new FileStream(GlobalData.DefaultBrinoRixErrorLogFilePath, FileMode.Append, FileAccess.Write);
                 using StreamWriter sWriter = new StreamWriter(logFile);
-                sWriter.WriteLine("Product: GALRETIA Protocol v2.12.1");
+                sWriter.WriteLine("Product: GALRETIA Protocol v" + GlobalData.SoftwareVersion);
                 sWriter.WriteLine("Date/Time: " + DateTime.Now.ToString(GlobalData.DefaultDateTimeFormat));
                 sWriter.WriteLine("Class: " + className);
                 sWriter.WriteLine("FunctionName: " + functionName);
