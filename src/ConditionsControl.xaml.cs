@@ -77,9 +77,9 @@ namespace BrinoRix
                 }
 
                 // Static, so shared by every ConditionsControl.
-                AddToolTipLabel = "Add new action";
-                EditToolTipLabel = "Edit conditions";
-                DeleteToolTipLabel = "Delete condition(s)";
+                AddToolTipLabel = GlobalData.AddConditionToolTipLabel;
+                EditToolTipLabel = GlobalData.EditConditionToolTipLabel;
+                DeleteToolTipLabel = GlobalData.DeleteConditionToolTipLabel;
             }
 
             InitializeComponent();

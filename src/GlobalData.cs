@@ -171,7 +171,7 @@ namespace BrinoRix
     public const string AbsI = "abs(I)";
     /// <summary>
     /// The surrounding spaces are part of the value so it can be concatenated straight into display
-    /// text. To, Or and And on lines 179 to 182 work the same way.
+    /// text. To, Or and And below work the same way.
     /// </summary>
     public const string Current = " A ";
     public const string Voltage = " V";

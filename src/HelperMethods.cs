@@ -1590,21 +1590,13 @@ namespace BrinoRix
 
 
 
-                                string[] operators = new string[hash.Count];
-                                int index = 0;
-                                foreach (var key in sortedByIndexList)
-                                {
-                                    operators[index] = key.Value;
-                                    index++;
-                                }
-
-                                for (int count2 = 0; count2 < operators.Length; count2++)
+                                for (int count2 = 0; count2 < hash.Count; count2++)
                                 {
                                     // Clause n + 1 starts after the (n + 2)th "when" and ends at
                                     // the next joiner, or at ']' for the last clause.
                                     c = GetNthIndex(lines[z], "when", count2 + 2);
                                     c += "when".Length;
-                                    if (count2 + 1 < operators.Length)
+                                    if (count2 + 1 < hash.Count)
                                     {
                                         d = sortedByIndexList.ElementAt(count2 + 1).Key;
                                     }
@@ -2396,42 +2388,42 @@ namespace BrinoRix
                 switch (protocolStep.StepType) {
                     case GlobalData.StepType.Storage:
                         temp.ControlLabel = "Open Circuit Storage";
-                        temp.ControlDescription = "Lorem ipsum dolor sit amet, a wisi ac eros justo, gravida velit nam a nunc eros, vel non vestibulum aliquam et, assumenda odio tortor, felis odio. Sit consectetuer erat id dolor ligula facilisis, at cras urna ut mauris dui.";
+                        temp.ControlDescription = GlobalData.OpenCurcuitStorageDesc;
                         break;
                     case GlobalData.StepType.Charge:
                         temp.ControlLabel = "Constant Current Charge";
-                        temp.ControlDescription = "Sed lacinia, vehicula tristique rhoncus eu ac, condimentum purus pretium eleifend vel dui, habitant velit et etiam, metus aptent ultricies metus dui placerat elementum. Leo accumsan nulla quam maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed.";
+                        temp.ControlDescription = GlobalData.ConstantCurrentChargeDesc;
                         break;
                     case GlobalData.StepType.Discharge:
                         temp.ControlLabel = "Constant Current Discharge";
-                        temp.ControlDescription = "Et vehicula lobortis, porta velit nisl aenean, ipsum eleifend aptent justo ante, sit in risus enim non, nulla ligula sed duis. Fusce aptent nunc, integer eu pretium sit libero. Nec est pulvinar. Arcu laoreet lectus volutpat eleifend ridiculus nibh, tenetur eget et massa fusce est, tortor pellentesque in a eu neque quis";
+                        temp.ControlDescription = GlobalData.ConstantCurrentDischargeDesc;
                         break;
                     case GlobalData.StepType.cccvCharge:
                         temp.ControlLabel = "CC-CV Charge";
-                        temp.ControlDescription = "Sed lacinia, vehicula tristique rhoncus eu ac, condimentum purus pretium eleifend vel dui, habitant velit et etiam, metu.";
+                        temp.ControlDescription = GlobalData.CCCVChargeDesc;
                         break;
                     case GlobalData.StepType.cccvDischarge:
                         temp.ControlLabel = "CC-CV Discharge";
-                        temp.ControlDescription = "maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed quis nullam. Tempor quam consectetuer. Justo lorem, etiam sed sodales ferm.";
+                        temp.ControlDescription = GlobalData.CCCVDischargeDesc;
                         break;
                     case GlobalData.StepType.Repeat:
                         temp.ControlLabel = "Repeat steps";
-                        temp.ControlDescription = "Massa nunc, accumsan non elit euismod consectetuer quam dictum, et nibh urna accumsan hac diam in, penatibus fermentum fermentum ut neque turpis, eu consequat. Ac ante quisque dui. ";
+                        temp.ControlDescription = GlobalData.LoopDesc;
                         temp.Loop = protocolStep.TimesToLoop;
                         temp.IsLoop = true;
                         temp.ChildControlList = BuildProtocol(protocolStep.ChildProtocolStepList);
                         break;
                     case GlobalData.StepType.Increment:
                         temp.ControlLabel = "Increment Cycle Counter";
-                        temp.ControlDescription = "maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed quis nullam. Tempor quam consectetuer. Justo lorem, etiam sed sodales ferm.";
+                        temp.ControlDescription = GlobalData.IncCycleCounterDesc;
                         break;
                     case GlobalData.StepType.SetTemperature:
                         temp.ControlLabel = "Set Temperature";
-                        temp.ControlDescription = "maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed quis nullam. Tempor quam consectetuer. Justo lorem, etiam sed sodales ferm.";
+                        temp.ControlDescription = GlobalData.SetTemperatureDesc;
                         break;
                     case GlobalData.StepType.EIS:
                         temp.ControlLabel = "EIS";
-                        temp.ControlDescription = "maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed quis nullam. Tempor quam consectetuer. Justo lorem, etiam sed sodales ferm.";
+                        temp.ControlDescription = GlobalData.EISDesc;
                         break;
                     default:
                         throw new Exception("Unknown Step Type Detected");
@@ -2484,7 +2476,7 @@ namespace BrinoRix
                      System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.thermal-chambers.example/products/thermal-chambers/") { UseShellExecute = true });
                  };
                 
-                bool userConfirmation = DialogUtils.ShowDoNotShowAgainErrorDialog("Set Temperature is meant to be paired with VALTELIN IP-enabled thermal temperature controllors. \r\nDuring the Set Temperature step, the cell will be in an Open Circuit Storage state until end step conditions are met.", moreInformationSpecialButton);
+                bool userConfirmation = DialogUtils.ShowDoNotShowAgainErrorDialog(GlobalData.SetTemperatureToolTipLabel, moreInformationSpecialButton);
                 if (userConfirmation) {
                     SettingsModel.LoadedSettings.SetShowSetTemperatureInformation(false);
                 }
@@ -2499,7 +2491,7 @@ namespace BrinoRix
         public static void ShowEISToolTipIfValid(string controlLabel) {
             if ("EIS".Equals(controlLabel) && SettingsModel.LoadedSettings.ShowEISTypeInformation && !MainWindow.INSTANCE.AlreadyShownEISTooltip) {
                 MainWindow.INSTANCE.AlreadyShownEISTooltip = true;
-                bool userConfirmation = DialogUtils.ShowDoNotShowAgainErrorDialog("The EIS protocol step is intended to be used with Gamry EIS hardware. When running EIS tests, the configuration is often based on the cell being tested. For more information please see Appendix B of the GALRETIA Software Manual.\r\n\r\nPotentiostatic: The most used EIS test, when maintaining a constant voltage is crucial. This mode is ideal for studying the electrode processes and battery cell behavior at a fixed potential.\r\nNot ideal for small cells.\r\n\r\nGalvanostatic: Employed when a constant current is required during EIS testing. This mode is particularly useful for examining the response of a battery cell to steady current flow.\r\nNot ideal for large cells\r\n\r\nHybrid: Combines the features of both Potentiostatic and Galvanostatic modes, allowing for more versatile and comprehensive EIS testing. This mode can adapt to changing conditions by switching between maintaining a constant voltage or current as needed.\r\nNot ideal for highly non-linear systems.", null);
+                bool userConfirmation = DialogUtils.ShowDoNotShowAgainErrorDialog(GlobalData.SetEISStepTypeTipLabel, null);
                 if (userConfirmation) {
                     SettingsModel.LoadedSettings.SetShowEISTypeInformation(false);
                 }
@@ -2580,7 +2572,7 @@ namespace BrinoRix
             ProtocolModel protocolModel = new ProtocolModel();
             protocolModel.Charger = MainWindow.ChargerSelected;
             // The timestamp and version here are written into every saved protocol JSON.
-            protocolModel.LastUpdated = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            protocolModel.LastUpdated = DateTime.Now.ToString(GlobalData.DefaultDateTimeFormat);
             protocolModel.Version = GlobalData.SoftwareVersion;
             protocolModel.ProtocolStepList = new List<ProtocolStepModel>();
             foreach (ControlList controlNode in protocolControlList) {

@@ -233,10 +233,10 @@ namespace BrinoRix
         public Protocol()
         {
 
-            AddToolTipLabel = "Create a new protocol control step";
-            EditToolTipLabel = "Edit protocol controls";
-            DeleteToolTipLabel = "Delete protocol control(s)";
-            ResetStepLimitsToolTipLabel = "Reset all step limits to selected step limits configuration";
+            AddToolTipLabel = GlobalData.AddProtocolToolTipLabel;
+            EditToolTipLabel = GlobalData.EditProtocolToolTipLabel;
+            DeleteToolTipLabel = GlobalData.DeleteProtocolToolTipLabel;
+            ResetStepLimitsToolTipLabel = GlobalData.ResetStepLimitsToolTipLabel;
 
             FileName = "";
             // UniqueId supplies the ProtocolId values for loops and loop children created by
@@ -731,8 +731,8 @@ namespace BrinoRix
             // The picker dialog is shown the configured steps plus a loop entry at index 0 and an
             // end-loop entry at the end. Both are taken out again after the dialog closes, so at
             // other times defaultListOfControlsNoLoop holds only configured steps.
-            ControlList loopControl = new ControlList() { IsLoop = true, Loop = 2, ControlLabel = "Repeat steps", ControlDescription = "Massa nunc, accumsan non elit euismod consectetuer quam dictum, et nibh urna accumsan hac diam in, penatibus fermentum fermentum ut neque turpis, eu consequat. Ac ante quisque dui. " };
-            ControlList endLoopControl = new ControlList() { IsLoop = false, ControlLabel = "Increment Cycle Counter", ControlDescription = "maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed quis nullam. Tempor quam consectetuer. Justo lorem, etiam sed sodales ferm." };
+            ControlList loopControl = new ControlList() { IsLoop = true, Loop = 2, ControlLabel = "Repeat steps", ControlDescription = GlobalData.LoopDesc };
+            ControlList endLoopControl = new ControlList() { IsLoop = false, ControlLabel = "Increment Cycle Counter", ControlDescription = GlobalData.IncCycleCounterDesc };
 
             //insert the loop control at the beginning and the end loop control at the end of the list
             defaultListOfControlsNoLoop.Insert(0, loopControl);
@@ -790,8 +790,8 @@ namespace BrinoRix
 
             ControlList selected = TreeList.SelectedItem as ControlList;
             ControlList lasItemControl = selected;
-            ControlList loopControl = new ControlList() { IsLoop = true, Loop = 2, ControlLabel = "Repeat steps", ControlDescription = "Massa nunc, accumsan non elit euismod consectetuer quam dictum, et nibh urna accumsan hac diam in, penatibus fermentum fermentum ut neque turpis, eu consequat. Ac ante quisque dui. " };
-            ControlList endLoopControl = new ControlList() { IsLoop = false, ControlLabel = "Increment Cycle Counter", ControlDescription = "maecenas cursus, aut mi massa ornare, potenti malesuada, habitasse pellentesque mattis in amet, urna nunc sed quis nullam. Tempor quam consectetuer. Justo lorem, etiam sed sodales ferm." };
+            ControlList loopControl = new ControlList() { IsLoop = true, Loop = 2, ControlLabel = "Repeat steps", ControlDescription = GlobalData.LoopDesc };
+            ControlList endLoopControl = new ControlList() { IsLoop = false, ControlLabel = "Increment Cycle Counter", ControlDescription = GlobalData.IncCycleCounterDesc };
 
             //insert the loop control at the beginning and the end loop control at the end of the list
             defaultListOfControlsNoLoop.Insert(0, loopControl);
@@ -1346,7 +1346,7 @@ namespace BrinoRix
                 }
 
                 //Create our loop control and add to the beginning of the list
-                ControlList loop = new ControlList() { IsLoop = true, Loop = 2, ProtocolId = UniqueId.Next(), ControlLabel = "Repeat steps", ControlDescription = "Massa nunc, accumsan non elit euismod consectetuer quam dictum, et nibh urna accumsan hac diam in, penatibus fermentum fermentum ut neque turpis, eu consequat. Ac ante quisque dui. ", ChildControlList = new ObservableCollection<ControlList>() };
+                ControlList loop = new ControlList() { IsLoop = true, Loop = 2, ProtocolId = UniqueId.Next(), ControlLabel = "Repeat steps", ControlDescription = GlobalData.LoopDesc, ChildControlList = new ObservableCollection<ControlList>() };
 
                 // Sorting by LineNumber puts the loop's children in tree order rather than click
                 // order. This relies on line numbers being current at this point.
