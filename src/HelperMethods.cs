@@ -1261,18 +1261,16 @@ namespace BrinoRix
                 else if (lines[i][a] == '5')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.Repeat };
-                    int t1 = i;
-                    t1 = GetNthIndex(lines[t1], ":", 2);
-                    ++t1;
+                    int countStart = GetNthIndex(lines[i], ":", 2);
+                    ++countStart;
 
-                    int t2 = i;
-                    t2 = GetNthIndex(lines[t2], "time", 1);
-                    --t2;
+                    int countEnd = GetNthIndex(lines[i], "time", 1);
+                    --countEnd;
 
                     // A repeat header holds the loop count between the second ':' and the word
-                    // "time". t1 is already past that colon, and t2 steps back from just after the
-                    // 't' to the space before it.
-                    string strNums = lines[i].Substring(t1, t2 - t1);
+                    // "time". countStart is already past that colon, and countEnd steps back from
+                    // just after the 't' to the space before it.
+                    string strNums = lines[i].Substring(countStart, countEnd - countStart);
                     var loopcount = int.Parse(strNums);
                     newProtocolStep.TimesToLoop = loopcount;
                     int lines_to_skip = 0;

@@ -2132,8 +2132,8 @@ namespace BrinoRix
                     else if (TreeControlList != null && TreeControlList.Count > 0)
                     {
                         //Select first item as failsafe
-                        var selectedItemContainer1 = TreeControlList[0];
-                        var selectedItemFirstContainer = FindTreeViewSelectedItemContainer(TreeList, selectedItemContainer1);
+                        var firstItem = TreeControlList[0];
+                        var selectedItemFirstContainer = FindTreeViewSelectedItemContainer(TreeList, firstItem);
                         if (selectedItemFirstContainer != null)
                         {
                             TreeList.SetSelectedAndAnchor(selectedItemFirstContainer as TreeViewItemExt, true);
@@ -2206,8 +2206,8 @@ namespace BrinoRix
                     else if (TreeControlList != null && TreeControlList.Count > 0)
                     {
                         //Select first item as failsafe
-                        var selectedItemContainer1 = TreeControlList[0];
-                        var selectedItemFirstContainer = FindTreeViewSelectedItemContainer(TreeList, selectedItemContainer1);
+                        var firstItem = TreeControlList[0];
+                        var selectedItemFirstContainer = FindTreeViewSelectedItemContainer(TreeList, firstItem);
                         if (selectedItemFirstContainer != null)
                         {
                             TreeList.SetSelectedAndAnchor(selectedItemFirstContainer as TreeViewItemExt, true);
