@@ -1226,7 +1226,7 @@ namespace BrinoRix
                     return parseOld20AmpText(lines, ref start);
                 }
 
-                int a = lines[i].IndexOf('[') + 1;
+                int stepCodeIndex = lines[i].IndexOf('[') + 1;
                 bool spaceFound = false;
                 // A non-empty line without any ':' is taken to be a condition or limit line
                 // belonging to the step most recently created, not a step header.
@@ -1238,27 +1238,27 @@ namespace BrinoRix
                 // Each legacy step line starts with "[<code>:" and the character right after the
                 // first '[' picks the step type; when a line has no '[', IndexOf gives -1, so a
                 // becomes 0 and the first character is tested instead.
-                if (lines[i][a] == '0')
+                if (lines[i][stepCodeIndex] == '0')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.Storage };
                 }
-                else if (lines[i][a] == '1')
+                else if (lines[i][stepCodeIndex] == '1')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.Charge };
                 }
-                else if (lines[i][a] == '2')
+                else if (lines[i][stepCodeIndex] == '2')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.Discharge };
                 }
-                else if (lines[i][a] == '3')
+                else if (lines[i][stepCodeIndex] == '3')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.cccvCharge };
                 }
-                else if (lines[i][a] == '4')
+                else if (lines[i][stepCodeIndex] == '4')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.cccvDischarge };
                 }
-                else if (lines[i][a] == '5')
+                else if (lines[i][stepCodeIndex] == '5')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.Repeat };
                     int countStart = GetNthIndex(lines[i], ":", 2);
@@ -1302,28 +1302,28 @@ namespace BrinoRix
                     newProtocolStep.StepType = GlobalData.StepType.Repeat;
                     protocolStepList.Add(newProtocolStep);
                 }
-                else if (lines[i][a] == '6')
+                else if (lines[i][stepCodeIndex] == '6')
                 {
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.Increment };
                     protocolStepList.Add(newProtocolStep);
                 }
                 //below are new protocol type options that did not exist before
-                else if (lines[i][a] == '8')
+                else if (lines[i][stepCodeIndex] == '8')
                 {
                     //insert constant power charge here
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.ConstantPowerCH };
                 }
-                else if (lines[i][a] == '9')
+                else if (lines[i][stepCodeIndex] == '9')
                 {
                     //insert constant power discharge here
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.ConstantPowerDCH };
                 }
-                else if (lines[i][a] == 'p')
+                else if (lines[i][stepCodeIndex] == 'p')
                 {
                     //insert Const Res Charge Here
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.ConstantResistanceCH };
                 }
-                else if (lines[i][a] == 'r')
+                else if (lines[i][stepCodeIndex] == 'r')
                 {
                     //insert Const res dis here
                     newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.ConstantResistanceDCH };
@@ -1332,14 +1332,14 @@ namespace BrinoRix
                 {
                     // Code '7' lines and the per-step-type protocol limit headers carry no step of
                     // their own and are skipped without being parsed.
-                    if (lines[i][a] == '7' || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLOCLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCCLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCDLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCCVCLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCCVDLIMITS"))
+                    if (lines[i][stepCodeIndex] == '7' || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLOCLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCCLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCDLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCCVCLIMITS") || lines[i].Trim().ToUpper().StartsWith("[PROTOCOLCCCVDLIMITS"))
                     {
                         continue;
                     }
 
                     // "[x:" lines open a composite block, which is converted into a repeat that
                     // runs once. CompositeEnd lines only close a block.
-                    if (lines[i][a] == 'x' && lines[i].Contains("CompositeEnd") == false)
+                    if (lines[i][stepCodeIndex] == 'x' && lines[i].Contains("CompositeEnd") == false)
                     {
                         newProtocolStep = new ProtocolStepModel() { StepType = GlobalData.StepType.Repeat };
                         newProtocolStep.TimesToLoop = 1;
@@ -1666,8 +1666,8 @@ namespace BrinoRix
                 // This parses current and voltage only for step header lines that have a ':'.
                 // Repeat, increment, code '7', storage and composite headers are left out, and so
                 // are condition lines.
-                if (lines[i] != "" && lines[i][a] != '5' && lines[i].Contains("[6:") == false
-                    && lines[i][a] != '7' && lines[i][a] != '0'
+                if (lines[i] != "" && lines[i][stepCodeIndex] != '5' && lines[i].Contains("[6:") == false
+                    && lines[i][stepCodeIndex] != '7' && lines[i][stepCodeIndex] != '0'
                     && spaceFound == false && lines[i].IndexOf(':') != -1 && lines[i].Contains("[x:") == false)
                 {
 
