@@ -321,7 +321,6 @@ namespace BrinoRix
 
             var scrollViewer = new ScrollViewer();
             StackPanel stackPanel = new StackPanel();
-            var listBox = new ListBox();
 
             stackPanel.Children.Add(new TextBlock
             {
@@ -368,7 +367,6 @@ namespace BrinoRix
 
             var scrollViewer = new ScrollViewer();
             StackPanel stackPanel = new StackPanel();
-            var listBox = new ListBox();
 
             stackPanel.Children.Add(obj);
             stackPanel.Children.Add(checkBox);

@@ -11,7 +11,7 @@ namespace BrinoRix
         {
             // Null or non-numeric values such as "" or "abc" become 0.0001. Parsable values pass
             // through unchanged, keeping their original type.
-            if (value == null || !Double.TryParse(value.ToString(), out double d)) return .0001;
+            if (value == null || !Double.TryParse(value.ToString(), out _)) return .0001;
 
             return value;
         }

@@ -717,8 +717,7 @@ namespace BrinoRix
 
         public void onChangeButton_Click(ControlList sender)
         {
-            ControlList selectedProtocol = null;
-            selectedProtocol = sender;
+            ControlList selectedProtocol = sender;
             if (selectedProtocol == null && SelectedElements != null && SelectedElements.Count != 0)
             {
                 selectedProtocol = SelectedElements.Last();
@@ -937,7 +936,6 @@ namespace BrinoRix
             {
                 if (step.ProtocolId == targetStep.ProtocolId)
                 {
-                    int i = stepList.IndexOf(step);
                     if (aboveOrBelow == 0)
                     {
                         stepList.Insert(stepList.IndexOf(step), toInsert);                       
@@ -1831,7 +1829,6 @@ namespace BrinoRix
         private void LoopBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             var box = sender as TextBox;
-            ProtocolControl item = box.DataContext as ProtocolControl;
 
             //Only allow numbers
             char[] chars = e.Text.ToString().ToCharArray();

@@ -22,7 +22,7 @@ namespace BrinoRix.Model
         /// </summary>
         private DateTime date;
 
-        public event PropertyChangedEventHandler? PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanged([CallerMemberName] string propertyName= "")
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -62,7 +62,7 @@ namespace BrinoRix.Model
         /// <summary>
         /// Notification to subscribers that the value of a property has changed.
         /// </summary>
-        public event PropertyChangedEventHandler? PropertyChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
         /// Notification that a certain property has changed.
         /// </summary>
@@ -77,7 +77,7 @@ namespace BrinoRix.Model
         /// <summary>
         /// Singleton - Will load from file or default
         /// </summary>
-        private static SettingsModel? loadedSettings = null;
+        private static SettingsModel loadedSettings = null;
         /// <summary>
         /// Automatically loads the settings.json file or default settings.
         /// Can be called from any class without loading this object.
@@ -112,7 +112,7 @@ namespace BrinoRix.Model
                             loadedSettings = new SettingsModel();
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         //Just return the defualt settings
                         loadedSettings = new SettingsModel();
@@ -643,7 +643,7 @@ namespace BrinoRix.Model
                     LogService.WriteToErrorLog(GetType().ToString(), "SaveSettingsToFile", "Exception occured during settings save.", string.Empty);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // The message names the settings path so the user can find which file to close.
                 DialogUtils.showModernErrorDialog("Error when saving configuration file, ensure " + GlobalData.DefaultGALRETIASettingsFilePath + " is closed and not in use and try again");
