@@ -232,27 +232,27 @@ namespace BrinoRix
                     viewModel.RightSideCondition = newVariable;
                 }
 
-                else if (selectedItem == "StartCap")
+                else if (selectedItem == GlobalData.StartCapVariable)
                 {
                     DialogUtils.showModernErrorDialog("Starting Capacity (StartCap) is automatically set at the start of the test in GALRETIA Control based on the channel set capacity and is shown here for user awareness.");
                 }
 
-                else if (selectedItem == "LStepCCap")
+                else if (selectedItem == GlobalData.LastStepChargeCapVariable)
                 {
                     DialogUtils.showModernErrorDialog("Last Step Charge Capacity (LStepCCap) is automatically set at the end of each charge step and is shown here for user awareness.");
                 }
 
-                else if (selectedItem == "LStepDCap")
+                else if (selectedItem == GlobalData.LastStepDischargeCapVariable)
                 {
                     DialogUtils.showModernErrorDialog("Last Step Dischage Capacity (LStepDCap) is automatically set at the end of each discharge step and is shown here for user awareness.");
                 }
 
-                else if (selectedItem == "LCycleCCap")
+                else if (selectedItem == GlobalData.LastCycleChargeCapVariable)
                 {
                     DialogUtils.showModernErrorDialog("Last Cycle Charge Capacity (LCycleCCap) is automatically set at the start of each new cycle in GALRETIA Control and is shown here for user awareness.");
                 }
 
-                else if (selectedItem == "LCycleDCap")
+                else if (selectedItem == GlobalData.LastCycleDischargeCapVariable)
                 {
                     DialogUtils.showModernErrorDialog("Last Cycle Dischage Capacity (LCycleDCap) is automatically set at the start of each new cycle in GALRETIA Control and is shown here for user awareness.");
                 }

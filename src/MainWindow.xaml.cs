@@ -47,7 +47,7 @@ namespace BrinoRix
         /// </summary>
         public ObservableCollection<string> CustomVariables { get; } = new ObservableCollection<string>
         {
-            "Create New", "StartCap", "LStepCCap", "LStepDCap", "LCycleCCap", "LCycleDCap"
+            "Create New", GlobalData.StartCapVariable, GlobalData.LastStepChargeCapVariable, GlobalData.LastStepDischargeCapVariable, GlobalData.LastCycleChargeCapVariable, GlobalData.LastCycleDischargeCapVariable
         };
         public bool AlreadyShownEISTooltip = false;
 

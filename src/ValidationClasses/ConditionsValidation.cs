@@ -26,7 +26,7 @@ namespace BrinoRix.ValidationClasses
         /// Also holds names declared by "Update Variable" conditions. DoubleExpressionStringIsValid
         /// binds every name here, so a declared name is accepted in later expressions.
         /// </summary>
-        List<string> customVariables = new List<string>() { "StartCap", "LStepCCap", "LStepDCap", "LCycleCCap", "LCycleDCap" };
+        List<string> customVariables = new List<string>() { GlobalData.StartCapVariable, GlobalData.LastStepChargeCapVariable, GlobalData.LastStepDischargeCapVariable, GlobalData.LastCycleChargeCapVariable, GlobalData.LastCycleDischargeCapVariable };
 
 
         //20 Amp validation requires rest steps after charge and between discharge
